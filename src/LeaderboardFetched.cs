@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries the leaderboard that was fetched.
+/// </summary>
+public class LeaderboardFetched : SocialNetworkEvent
+{
+	public LeaderboardManager.Leaderboard Leaderboard;
+}

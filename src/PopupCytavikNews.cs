@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour beyond PopupBase.
+/// </summary>
+public class PopupCytavikNews : PopupBase
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries the fetched ranks leaderboard.
+/// </summary>
+public class RanksLeaderboardFetched : SocialNetworkEvent
+{
+	public LeaderboardManager.Leaderboard Leaderboard;
+}

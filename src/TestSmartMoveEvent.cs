@@ -1,0 +1,6 @@
+/// <summary>
+/// Temporary
+/// </summary>
+public class TestSmartMoveEvent
+{
+}
