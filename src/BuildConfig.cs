@@ -76,7 +76,8 @@ public static class BuildConfig {
 	
 	public static string GameServerUrl {
 		get {
-			return "https://game-" + GameServerType + ".server.example/api/v1";
+			ReadConfig();
+			return s_gameServerUrl ?? "https://game-" + GameServerType + ".server.example/api/v1";
 		}
 	}
 	
@@ -135,6 +136,7 @@ public static class BuildConfig {
 		s_packageName = GetGameConfigOption(gameConfigData, "packageName", string.Empty);
 
 		s_gameServerType = GetGameConfigOption(gameConfigData, "gameServerType", "stage");
+		s_gameServerUrl = GetGameConfigOption<string>(gameConfigData, "gameServerUrl", null);
 
 		s_isAdsEnabled = GetGameConfigOption(gameConfigData, "ads", false);
 		s_isTwitterEnabled = GetGameConfigOption(gameConfigData, "twitter", false);
@@ -168,6 +170,7 @@ public static class BuildConfig {
 	private static bool s_isTestConfigsEnabled;
 	private static string s_packageName;
 	private static string s_gameServerType;
+	private static string s_gameServerUrl;
 
 	private static bool s_isAdsEnabled;
 	private static bool s_isTwitterEnabled;

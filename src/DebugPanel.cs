@@ -193,7 +193,7 @@ public class DebugPanel : MonoBehaviour
         PopupManager.Instance.CurtainOverlay.UpdateModel(levelNumber);
         PopupManager.Instance.ShowOverlay(PopupManager.Instance.CurtainOverlay, true);
 
-        PopupManager.Instance.ShowLoadingScreen();
+        PopupManager.Instance.ShowLoadingScreen(null);
     }
 
     private IEnumerator StartScreenshotPopups()
@@ -420,13 +420,13 @@ public class DebugPanel : MonoBehaviour
     //----------------------------------------------------------------------
     public void OnLevelInfo()
     {
-        PopupManager.Instance.GetPopup<PopupLevelInfo>().UpdateModel();
+        PopupManager.Instance.GetPopup<PopupLevelInfo>().UpdateModel(GameManager.Instance.CurrentLevelIndex);
         PopupManager.Instance.GetPopup<PopupLevelInfo>().Open();
     }
 
     public void OnLevelBrief()
     {
-        PopupManager.Instance.GetPopup<PopupLevelBrief>().UpdateModel();
+        PopupManager.Instance.GetPopup<PopupLevelBrief>().UpdateModel(GameManager.Instance.CurrentLevelIndex);
         PopupManager.Instance.GetPopup<PopupLevelBrief>().Open();
     }
 
@@ -444,13 +444,13 @@ public class DebugPanel : MonoBehaviour
 
     public void OnOutOfTurns()
     {
-        PopupManager.Instance.GetPopup<PopupOutOfTurns>().UpdateModel(PopupOutOfTurns.Mode.OutOfTurns, null);
+        PopupManager.Instance.GetPopup<PopupOutOfTurns>().UpdateModel(PopupOutOfTurns.Mode.OutOfTurns, null, null, null, 0);
         PopupManager.Instance.GetPopup<PopupOutOfTurns>().Open();
     }
 
     public void OnOutOfTime()
     {
-        PopupManager.Instance.GetPopup<PopupOutOfTurns>().UpdateModel(PopupOutOfTurns.Mode.OutOfTime, null);
+        PopupManager.Instance.GetPopup<PopupOutOfTurns>().UpdateModel(PopupOutOfTurns.Mode.OutOfTime, null, null, null, 0);
         PopupManager.Instance.GetPopup<PopupOutOfTurns>().Open();
     }
 
@@ -468,14 +468,14 @@ public class DebugPanel : MonoBehaviour
         }
         else
         {
-            PopupManager.Instance.GetPopup<PopupNotEnoughCoins>().UpdateModel(coinsToSpend, product, null);
+            PopupManager.Instance.GetPopup<PopupNotEnoughCoins>().UpdateModel(coinsToSpend, product, null, null);
             PopupManager.Instance.GetPopup<PopupNotEnoughCoins>().Open();
         }
     }
 
     public void OnLevelFailed()
     {
-        PopupManager.Instance.GetPopup<PopupLevelFailed>().UpdateModel();
+        PopupManager.Instance.GetPopup<PopupLevelFailed>().UpdateModel(GameManager.Instance.CurrentLevelIndex, null, null);
         PopupManager.Instance.GetPopup<PopupLevelFailed>().Open();
     }
 
@@ -490,7 +490,7 @@ public class DebugPanel : MonoBehaviour
 
     public void OnLevelPause()
     {
-        PopupManager.Instance.GetPopup<PopupLevelPause>().UpdateModel(1, null);
+        PopupManager.Instance.GetPopup<PopupLevelPause>().UpdateModel(1, null, null, null);
         PopupManager.Instance.GetPopup<PopupLevelPause>().Open();
     }
 

@@ -248,9 +248,10 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
         Fabric.EventManager.Instance.PostEvent("Play/Map/FirstLoaded");
     }
 
-    void OnDestroy()
+    protected override void OnDestroy()
     {
         EventManager.Disconnect(Events.ServerGameConfigUpdate, OnGameConfigUpdate);
+        base.OnDestroy();
     }
 
 

@@ -310,7 +310,7 @@ public class HudTop : MonoBehaviour {
 		if (!popup.IsOpened())
 		{
 			popup.UpdateMode(PopupOutOfHearts.Mode.RefillHearts);
-			popup.UpdateModel();
+			popup.UpdateModel(null, null);
 			popup.Open();
 		}
 		

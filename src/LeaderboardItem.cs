@@ -44,11 +44,11 @@ public class LeaderboardItem : BaseLeaderboardItem
         // if the server reports an error.
         m_buttonBrag.gameObject.SetActive(false);
         GameClient.Instance.MessageFriend(
-            receiverSocialId:   m_socialFriend.SocialId,
+            socialId:           m_socialFriend.SocialId,
             messageType:        "LEVEL_BRAGGING",
-            messageVersion:     1,
-            message:            SingletonMonoBehaviour<GameManager>.Instance.GetLevelDataNameByLevelIndex(SingletonMonoBehaviour<GameManager>.Instance.CurrentLevelIndex),
-            callback:           (GameRequestError err, srv.Messages data) =>
+            amount:             1,
+            levelDataName:      SingletonMonoBehaviour<GameManager>.Instance.GetLevelDataNameByLevelIndex(SingletonMonoBehaviour<GameManager>.Instance.CurrentLevelIndex),
+            handler:            (GameRequestError err, srv.Messages data) =>
             {
                 if (err == GameRequestError.NoError)
                 {
@@ -72,11 +72,11 @@ public class LeaderboardItem : BaseLeaderboardItem
         // error.
         m_buttonSendLife.gameObject.SetActive(false);
         GameClient.Instance.MessageFriend(
-            receiverSocialId:   m_socialFriend.SocialId,
+            socialId:           m_socialFriend.SocialId,
             messageType:        "SEND_HEART",
-            messageVersion:     1,
-            message:            String.Empty,
-            callback:           (GameRequestError err, srv.Messages data) =>
+            amount:             1,
+            levelDataName:      String.Empty,
+            handler:            (GameRequestError err, srv.Messages data) =>
             {
                 if (err == GameRequestError.NoError)
                 {

@@ -14,7 +14,7 @@ public class MapMusicTrigger : MonoBehaviour
 	{
 		if (other.gameObject.CompareTag("MainCamera"))
 		{
-			EventManager.Instance.PostEvent(m_fabricEventName, EventAction.PlaySound);
+			Fabric.EventManager.Instance.PostEvent(m_fabricEventName, EventAction.PlaySound);
 		}
 	}
 	
@@ -25,7 +25,7 @@ public class MapMusicTrigger : MonoBehaviour
 	{
 		if (m_stopOnExit && other.gameObject.CompareTag("MainCamera"))
 		{
-			EventManager.Instance.PostEvent(m_fabricEventName, EventAction.StopSound);
+			Fabric.EventManager.Instance.PostEvent(m_fabricEventName, EventAction.StopSound);
 		}
 	}
 }

@@ -93,8 +93,9 @@ public class PaymentManager : SingletonMonoBehaviour<PaymentManager>
     	m_paymentService.Init();
     }
  
-    void OnDestroy()
+    protected override void OnDestroy()
     {
     	m_paymentService.Shutdown();
+    	base.OnDestroy();
     }
 }

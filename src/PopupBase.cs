@@ -236,7 +236,7 @@ public class PopupBase : MonoBehaviour
         }
     }
 
-    protected void HandleGenericError(String error, Action onClose)
+    protected void HandleGenericError(String error, Action onClose = null)
     {
         Close(() =>
         {
@@ -245,7 +245,7 @@ public class PopupBase : MonoBehaviour
         });
     }
 
-    protected void HandleNotEnoughCoins(int coinsRequired, System.Action onBuyCallback, System.Action onRejectCallback)
+    protected void HandleNotEnoughCoins(int coinsRequired, System.Action onBuyCallback, System.Action onRejectCallback = null)
     {
         // The popup closes without hiding the overlay, so the next popup opens over the same
         // dimmed background.

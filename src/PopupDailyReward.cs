@@ -78,14 +78,14 @@ public class PopupDailyReward : PopupBase
         PopupManager.Instance.ShowPleaseWaitOverlay();
         AdsManager.Instance.ShowVideoAd(AdsManager.PlacementVideoSpin, (result) =>
         {
-            // Any result other than Success or Failed neither spins nor shows an error. Only the
+            // Any result other than Success or Fail neither spins nor shows an error. Only the
             // wait overlay is hidden.
             if (result == AdsManager.Result.Success)
             {
                 m_dailyRewardFSM.ProcessEvent(Events.DailyStartSpinning);
                 Spin(true);
             }
-            else if (result == AdsManager.Result.Failed)
+            else if (result == AdsManager.Result.Fail)
             {
                 PopupManager.Instance.GetPopup<PopupGenericError>().UpdateModel(PopupGenericError.Mode.OtherError);
                 PopupManager.Instance.GetPopup<PopupGenericError>().Open();

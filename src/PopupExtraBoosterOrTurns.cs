@@ -29,8 +29,8 @@ public class PopupExtraBoosterOrTurns : PopupBase
         }
 
         var levelType = GameManager.Instance.m_levels[GameManager.Instance.CurrentLevelIndex].m_type;
-        // Collection levels get a Prismatic. All other level types get a Golden Hammer.
-        m_boosterId = levelType == LevelData.LevelType.Collection ? PuzzleData.BoosterId.Prismatic : PuzzleData.BoosterId.GoldenHammer;
+        // Treasure box levels get a Prismatic. All other level types get a Golden Hammer.
+        m_boosterId = levelType == LevelData.LevelType.Treasurebox ? PuzzleData.BoosterId.Prismatic : PuzzleData.BoosterId.GoldenHammer;
 
         if (m_boosterId.Equals(PuzzleData.BoosterId.Prismatic) && inventory.GetCountOfPrismatics() > 0 && !force)
         {

@@ -1,4 +1,3 @@
-using Hatch;
 using Ralriro;
 using System;
 using UnityEngine;

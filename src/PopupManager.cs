@@ -512,7 +512,7 @@ public class PopupManager : SingletonMonoBehaviour<PopupManager>
         PopupManager.Instance.GetPopup<PopupLevelBrief>().UpdateModel(levelIndex);
         PopupManager.Instance.GetPopup<PopupLevelBrief>().Open();
 
-        LevelParams levelParams = GameManager.Instance.GetLevelParams(levelIndex);
+        LevelManager.LevelParams levelParams = GameManager.Instance.GetLevelParams(levelIndex);
         if (levelParams.m_timeLimit > 0)
         {
             PopupManager.Instance.GetPopup<PopupCharacterChallenge>().UpdateModel(levelIndex, PopupCharacterChallenge.StartingPopup.LevelInfo);

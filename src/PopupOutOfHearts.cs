@@ -72,15 +72,15 @@ public class PopupOutOfHearts : PopupBase
 		{
 			SingletonMonoBehaviour<PopupManager>.Instance.ShowPleaseWaitOverlay();
 			SingletonMonoBehaviour<AdsManager, SingletonPolicyDontDestroy>.Instance.ShowVideoAd( AdsManager.PlacementVideoHeart, delegate( AdsManager.Result res ) {
-				// A successful video grants exactly one life; other results besides
-				// NotCompletedError leave the popup open without a message.
+				// A successful video grants exactly one life; a failed one shows an error, and a
+				// cancelled one leaves the popup open without a message.
 				if ( res == AdsManager.Result.Success )
 				{
 					SingletonMonoBehaviour<Inventory, SingletonPolicyDontDestroy>.Instance.AddLives( 1 );
 					GameAnalytics.InventoryGain( GameConfig.ItemTypes.Hearts.ToString(), string.Empty, 0, 1, 0, "ads" );
 					Close( m_onHeartsRefilled );
 				}
-				else if ( res == AdsManager.Result.NotCompletedError )
+				else if ( res == AdsManager.Result.Fail )
 				{
 					SingletonMonoBehaviour<PopupManager>.Instance.GetPopup<PopupGenericError>().UpdateModel( PopupGenericError.Mode.OtherError );
 					SingletonMonoBehaviour<PopupManager>.Instance.GetPopup<PopupGenericError>().Open();

@@ -227,8 +227,8 @@ public class PrismaticItem : LinkableItem
 
         if (link != null)
         {
-            // The same transition object is returned, so the conditional transition below hangs
-            // off the CreateLinks transition rather than off idle.
+            // AddTransition returns the state, so the conditional transition below also leaves
+            // idle.
             var destinationState = idle.AddTransition(new FSM.Transition
             {
                 to = link,
@@ -294,8 +294,8 @@ public class PrismaticItem : LinkableItem
         //MoveUp      
         if (moveUp != null)
         {
-            // AddTransition returns the added transition, so each chained call attaches to the
-            // previous one rather than to moveUp.
+            // AddTransition returns the state, so each chained call adds another transition
+            // leaving moveUp.
             moveUp.AddTransition(new FSM.Transition
             {
                 to = root,

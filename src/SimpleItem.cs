@@ -175,7 +175,7 @@ public class SimpleItem : LinkableItem
 
     private void DragEnter(FSM.State state)
     {
-        EventManager.Instance.PostEvent("Play/Game/Item/SelectedForDragging");
+        Fabric.EventManager.Instance.PostEvent("Play/Game/Item/SelectedForDragging");
     }
 
     void HitTheRoofEnter(FSM.State state)
@@ -297,7 +297,7 @@ public class SimpleItem : LinkableItem
         m_animator.SetTrigger("ElectricSparkleSmall");
         PlayLinkedEffect();
 
-        EventManager.Instance.PostEvent("Play/Game/Item/SymbolLink");
+        Fabric.EventManager.Instance.PostEvent("Play/Game/Item/SymbolLink");
     }
 
     public override void SetColorLink(LinkDirection dir, GameObject newLink, GameObject linkTarget)
@@ -343,7 +343,7 @@ public class SimpleItem : LinkableItem
                 m_back.GetComponent<SpriteRenderer>().sprite = PuzzleData.Instance.backgroundLinked[m_colorIndex];
             }
         });
-        EventManager.Instance.PostEvent("Play/Game/Item/ColorLink");
+        Fabric.EventManager.Instance.PostEvent("Play/Game/Item/ColorLink");
     }
 
     private void PlayLinkedEffect()
@@ -473,7 +473,7 @@ public class SimpleItem : LinkableItem
         // The first pass clears the neighbours' links that point back at this item, using the
         // opposite direction from each neighbour. The second pass clears this item's own links
         // over a different range of directions.
-        for (int dirNum = (int)LinkDirection.LeftDown; dirNum <= (int)LinkDirection.LeftUp; ++dirNum)
+        for (int dirNum = (int)LinkDirection.Left; dirNum <= (int)LinkDirection.DownRight; ++dirNum)
         {
             LinkDirection dir = ((LinkDirection)dirNum);
 
@@ -488,7 +488,7 @@ public class SimpleItem : LinkableItem
             }
         }
 
-        for (int dirNum = (int)LinkDirection.Up; dirNum <= (int)LinkDirection.UpLeftLink; ++dirNum)
+        for (int dirNum = (int)LinkDirection.Up; dirNum <= (int)LinkDirection.UpLeft; ++dirNum)
         {
             LinkDirection dir = ((LinkDirection)dirNum);
             DestroyLinksWithAnimation(item, dir, tweenTime, tweenType);

@@ -1391,7 +1391,7 @@ public class StarTrackManager : SingletonMonoBehaviour<StarTrackManager, Singlet
 			GameConfig.Rank rank = m_ranks[rankIndex];
 			m_starTrackRewardPopupClosed = false;
 			PopupRankReward popup = SingletonMonoBehaviour<PopupManager>.Instance.GetPopup<PopupRankReward>();
-			popup.UpdateModel(rank, rankIndex);
+			popup.UpdateModel(rank, rankIndex, hasInternetConnection);
 			popup.Open();
 			while (!m_starTrackRewardPopupClosed)
 			{

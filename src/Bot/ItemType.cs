@@ -1,0 +1,12 @@
+namespace Bot
+{
+	public enum ItemType
+	{
+		Simple,
+		Wind,
+		Pipe,
+		Stone,
+		Mirror,
+		Empty,
+	}
+}

@@ -1,0 +1,191 @@
+// Stand-in for the SDK's friends, social requests and leaderboards: the signed-in account's Facebook
+// friends are StandInAccounts.Friends while the stand-in Facebook user is linked, none otherwise.
+using System;
+using System.Collections.Generic;
+
+namespace Ralriro
+{
+	public class Friends
+	{
+		public enum IsConnectedError { IsConnectedErrorNotLoggedIn, IsConnectedErrorNotConnected }
+		public enum ConnectError { ConnectErrorFailed }
+	}
+
+	public class ServiceFriends : Friends
+	{
+		public delegate void IsConnectedSuccessCallback(User.SocialNetwork network, User.SocialNetworkProfile profileInIdentity, User.SocialNetworkProfile profileInDevice);
+		public delegate void IsConnectedErrorCallback(User.SocialNetwork network, User.SocialNetworkProfile profileInIdentity, User.SocialNetworkProfile profileInDevice, IsConnectedError error);
+		public delegate void ConnectSuccessCallback(User.SocialNetwork network, User.SocialNetworkProfile profile);
+		public delegate void ConnectFailureCallback(User.SocialNetwork network, ConnectError error);
+		public delegate void GetFriendsSuccessCallback(Users friends);
+		public delegate void GetFriendsErrorCallback(int error);
+
+		readonly ServiceIdentity m_identity;
+
+		internal ServiceFriends(ServiceIdentity identity) { m_identity = identity; }
+
+		public void IsConnected(User.SocialNetwork network, IsConnectedSuccessCallback success, IsConnectedErrorCallback error)
+		{
+			SdkQueue.Post(() =>
+			{
+				User.SocialNetworkProfile profile = m_identity.FacebookProfile;
+				if (profile != null)
+				{
+					success(network, profile, profile);
+				}
+				else
+				{
+					error(network, null, null, m_identity.AccountId == null ? IsConnectedError.IsConnectedErrorNotLoggedIn : IsConnectedError.IsConnectedErrorNotConnected);
+				}
+			});
+		}
+
+		/// <summary>Connects the friends of the linked network; fails while no Facebook login is linked.</summary>
+		public void Connect(User.SocialNetwork network, ConnectSuccessCallback success, ConnectFailureCallback failure)
+		{
+			SdkQueue.Post(() =>
+			{
+				User.SocialNetworkProfile profile = m_identity.FacebookProfile;
+				if (profile != null) success(network, profile);
+				else failure(network, ConnectError.ConnectErrorFailed);
+			});
+		}
+
+		public void GetFriends(GetFriendsSuccessCallback success, GetFriendsErrorCallback error)
+		{
+			SdkQueue.Post(() =>
+			{
+				if (m_identity.AccountId == null) error(ServiceIdentity.ErrorNotLoggedIn);
+				else success(m_identity.Friends());
+			});
+		}
+	}
+
+	/// <summary>The friends list as last fetched; Initialize reports it fetched on a later frame.</summary>
+	public class ServiceFriendsCache
+	{
+		readonly ServiceIdentity m_identity;
+
+		internal ServiceFriendsCache(ServiceIdentity identity) { m_identity = identity; }
+		public void Initialize(Action onFriendsChanged) { SdkQueue.Post(onFriendsChanged); }
+		public Users GetFriends() { return m_identity.Friends(); }
+	}
+
+	public class Social
+	{
+		public enum Service { ServiceFacebook }
+
+		public class AppRequest
+		{
+			public enum UserInteractionMode { PromptConfirmationSuggested, NoConfirmation }
+
+			public string Title;
+			public string Message;
+			public StringList UserIds;
+			public UserInteractionMode InteractionMode;
+		}
+
+		public class Response
+		{
+			public enum ResultType { Success, Cancelled, Failed }
+
+			public ResultType Result;
+		}
+
+		public delegate void AppRequestCallback(Response response);
+
+		readonly ServiceIdentity m_identity;
+
+		internal Social(ServiceIdentity identity) { m_identity = identity; }
+
+		/// <summary>
+		/// Fails without a linked Facebook login. Without recipients the network would ask the user
+		/// to pick friends; nobody is there to pick, so it ends as cancelled.
+		/// </summary>
+		public void SendAppRequest(AppRequest request, Service service, AppRequestCallback callback)
+		{
+			Response response = new Response { Result = Response.ResultType.Success };
+			if (m_identity.FacebookProfile == null)
+			{
+				response.Result = Response.ResultType.Failed;
+			}
+			else if (request.UserIds == null || request.UserIds.Count == 0)
+			{
+				response.Result = Response.ResultType.Cancelled;
+			}
+			SdkQueue.Post(() => callback(response));
+		}
+	}
+
+	public class LeaderboardEntry
+	{
+		public string AccountId { get; internal set; }
+		public string Name { get; internal set; }
+		public int Score { get; internal set; }
+	}
+
+	/// <summary>
+	/// Named score boards on the maker's backend, which keeps each account's best score per board
+	/// for the life of the process. A stand-in friend scores from its account id and the board's name.
+	/// </summary>
+	public class ServiceLeaderboard
+	{
+		public delegate void SubmitSuccessCallback(string board, int bestScore);
+		public delegate void FetchSuccessCallback(string board, List<LeaderboardEntry> scores);
+		public delegate void ErrorCallback(int error, string message);
+
+		static readonly Dictionary<string, int> s_best = new Dictionary<string, int>();
+		readonly ServiceIdentity m_identity;
+
+		internal ServiceLeaderboard(ServiceIdentity identity) { m_identity = identity; }
+
+		public void SubmitScore(string board, int score, SubmitSuccessCallback success, ErrorCallback error)
+		{
+			SdkQueue.Post(() =>
+			{
+				if (m_identity.AccountId == null)
+				{
+					error(ServiceIdentity.ErrorNotLoggedIn, "not logged in");
+					return;
+				}
+				string key = board + "\n" + m_identity.AccountId;
+				int best;
+				s_best[key] = s_best.TryGetValue(key, out best) ? Math.Max(best, score) : score;
+				success(board, s_best[key]);
+			});
+		}
+
+		/// <summary>The player's best (if submitted) and the linked friends' scores, highest first.</summary>
+		public void FetchScores(string board, FetchSuccessCallback success, ErrorCallback error)
+		{
+			SdkQueue.Post(() =>
+			{
+				if (m_identity.AccountId == null)
+				{
+					error(ServiceIdentity.ErrorNotLoggedIn, "not logged in");
+					return;
+				}
+				List<LeaderboardEntry> scores = new List<LeaderboardEntry>();
+				int best;
+				if (s_best.TryGetValue(board + "\n" + m_identity.AccountId, out best))
+				{
+					scores.Add(new LeaderboardEntry { AccountId = m_identity.AccountId, Name = m_identity.GetUserProfile().DisplayName, Score = best });
+				}
+				foreach (User friend in m_identity.Friends())
+				{
+					scores.Add(new LeaderboardEntry { AccountId = friend.GetAccountId(), Name = friend.GetName(User.Type.TypeSocial), Score = FriendScore(friend.GetAccountId(), board) });
+				}
+				scores.Sort((a, b) => b.Score.CompareTo(a.Score));
+				success(board, scores);
+			});
+		}
+
+		/// <summary>0..99 from a stable (FNV-1a) hash of the account id and the board's name.</summary>
+		static int FriendScore(string accountId, string board)
+		{
+			uint hash = 2166136261;
+			foreach (char c in accountId + "/" + board) hash = (hash ^ c) * 16777619;
+			return (int)(hash % 100);
+		}
+	}
+}

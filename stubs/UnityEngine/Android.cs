@@ -1,0 +1,67 @@
+// Stand-in for Unity's Android Java bridge (AndroidJava*, AndroidJNI*): this machine has no Java device, so every call does nothing and returns a default.
+using System;
+
+namespace UnityEngine
+{
+	public delegate void AndroidJavaRunnable();
+
+	public struct jvalue
+	{
+		public IntPtr l;
+	}
+
+	public class AndroidJavaObject : IDisposable
+	{
+		public AndroidJavaObject(string className, params object[] args) { }
+
+		public void Call(string methodName, params object[] args) { }
+		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Nothing<ReturnType>(); }
+		public void CallStatic(string methodName, params object[] args) { }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Nothing<ReturnType>(); }
+		public FieldType Get<FieldType>(string fieldName) { return Nothing<FieldType>(); }
+		public void Set<FieldType>(string fieldName, FieldType val) { }
+		public FieldType GetStatic<FieldType>(string fieldName) { return Nothing<FieldType>(); }
+		public void SetStatic<FieldType>(string fieldName, FieldType val) { }
+		public IntPtr GetRawObject() { return IntPtr.Zero; }
+		public IntPtr GetRawClass() { return IntPtr.Zero; }
+		public void Dispose() { }
+
+		/// <summary>default(T), except that a Java object answer is a dummy object, so chained calls don't fail.</summary>
+		static T Nothing<T>()
+		{
+			if (typeof(T) == typeof(AndroidJavaClass))
+			{
+				return (T)(object)new AndroidJavaClass("java.lang.Object");
+			}
+			if (typeof(T) == typeof(AndroidJavaObject))
+			{
+				return (T)(object)new AndroidJavaObject("java.lang.Object");
+			}
+			return default(T);
+		}
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+
+	public class AndroidJavaProxy
+	{
+		public readonly AndroidJavaClass javaInterface;
+
+		public AndroidJavaProxy(string javaInterface) { this.javaInterface = new AndroidJavaClass(javaInterface); }
+		public AndroidJavaProxy(AndroidJavaClass javaInterface) { this.javaInterface = javaInterface; }
+	}
+
+	public static class AndroidJNIHelper
+	{
+		public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature = "", bool isStatic = false) { return IntPtr.Zero; }
+		public static jvalue[] CreateJNIArgArray(object[] args) { return new jvalue[args == null ? 0 : args.Length]; }
+	}
+
+	public static class AndroidJNI
+	{
+		public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
+	}
+}
