@@ -44,10 +44,18 @@ public static class Player
 		return 0;
 	}
 
+	static string s_scene;
+	static bool s_printing;
+
 	/// <summary>A fresh engine on the data folder, the server stand-in up, and the first scene loaded.</summary>
 	public static void Start(string data, bool bot, int seed = 0)
 	{
 		Bot = bot;
+		if (!s_printing)
+		{
+			s_printing = true;
+			Engine.AfterFrame += PrintSceneLoad;
+		}
 		Engine.Reset(data, seed);
 		Uri server = new Uri(BuildConfig.GameServerUrl);
 		if (server.IsLoopback)
@@ -56,5 +64,16 @@ public static class Player
 		}
 		Engine.RegisterScene(FirstSceneName, FirstScene.Build);
 		Engine.LoadScene(FirstSceneName);
+		s_scene = null;
+		PrintSceneLoad();
+	}
+
+	static void PrintSceneLoad()
+	{
+		if (Application.loadedLevelName != s_scene)
+		{
+			s_scene = Application.loadedLevelName;
+			Console.WriteLine("[player] scene " + s_scene + " loaded");
+		}
 	}
 }

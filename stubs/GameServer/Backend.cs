@@ -17,7 +17,14 @@ namespace GameServer
 		public int initialHardCoinsCount = 1000;
 		public float[] discountLevels;
 		public ShopProduct[] shopProducts;
+		public IapProduct[] iapProducts;
 		public WheelReward[] dailyWheelRewards;
+
+		public class IapProduct
+		{
+			public string productId;
+			public int coins;
+		}
 
 		public class ShopProduct
 		{
@@ -131,7 +138,7 @@ namespace GameServer
 			if (method == "GET")
 			{
 				if (path == "/status/player") return Reply.Ok(Status(p, null));
-				if ((arg = Tail(path, "/currency/refresh/")) != null) return Reply.Ok(Status(p, null));
+				if ((arg = Tail(path, "/currency/refresh/")) != null) return Refresh(p);
 				if ((arg = Tail(path, "/gift/")) != null) return GiftCode(p, arg);
 				if (path == "/internal/player/delete/all") return DeleteAll(p);
 				if (path == "/internal/player/delete/progress") return DeleteProgress(p);
@@ -222,6 +229,20 @@ namespace GameServer
 		}
 
 		/// <summary>Merges submitted level results: best score and stars are kept; a won brag challenge pays its reward.</summary>
+		/// <summary>Redeems the store purchases in the account's wallet for their coins.</summary>
+		static Reply Refresh(Player p)
+		{
+			foreach (StandInAccounts.Voucher voucher in StandInAccounts.GetVouchers(p.AccountId))
+			{
+				ServerConfig.IapProduct product = (Config.iapProducts ?? new ServerConfig.IapProduct[0]).FirstOrDefault(x => x.productId == voucher.ProductId);
+				if (product != null && voucher.Consumable && StandInAccounts.ConsumeVoucher(p.AccountId, voucher.VoucherId))
+				{
+					p.Coins += product.coins;
+				}
+			}
+			return Reply.Ok(Status(p, null));
+		}
+
 		static Reply StatusLevel(Player p, JsonElement json)
 		{
 			p.LastLevelIndex = Math.Max(p.LastLevelIndex, Int(json, "lastLevelIndex"));

@@ -47,6 +47,7 @@ namespace UnityEngine.UI
 {
 	using UnityEngine.Events;
 
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
@@ -92,6 +93,7 @@ namespace UnityEngine.UI
 		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Selectable : UIBehaviour
 	{
 		[SerializeField] bool m_Interactable = true;
@@ -137,6 +139,7 @@ namespace UnityEngine.UI
 		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		[SerializeField] float m_VerticalNormalizedPosition = 1f;
@@ -144,6 +147,7 @@ namespace UnityEngine.UI
 		public float verticalNormalizedPosition { get { return m_VerticalNormalizedPosition; } set { m_VerticalNormalizedPosition = Mathf.Clamp01(value); } }
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class CanvasScaler : UIBehaviour
 	{
 		[SerializeField] Vector2 m_ReferenceResolution = new Vector2(800, 600);
@@ -151,6 +155,7 @@ namespace UnityEngine.UI
 		public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class AspectRatioFitter : UIBehaviour
 	{
 		[SerializeField] float m_AspectRatio = 1f;
@@ -161,6 +166,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
+	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
 	}
