@@ -77,7 +77,12 @@ public static class Popups
 			Popup<PopupEpisodeUnlocked>("Tweet Close", p => Scene.Set(p, "m_backgroundColors", new List<Color> { new Color(0.9f, 0.6f, 0.3f), new Color(0.5f, 0.3f, 0.7f), new Color(0.3f, 0.7f, 0.4f), new Color(0.9f, 0.8f, 0.3f) })),
 			Popup<PopupExtraBoosterOrTurns>("OnBuy Close"),
 			Popup<PopupFacebookPromo>("OnConnect CloseAndPostpone"),
-			Popup<PopupFeedback>("m_buttonSend:OnSend OnPostpone", Online),
+			Popup<PopupFeedback>("m_buttonSend:OnSend OnPostpone", p =>
+			{
+				Online(p);
+				// The feedback text starts empty, so Send starts off until OnInputValueChanged.
+				Scene.Set(p, "m_buttonSend", Ui<Button>("ButtonSend", p.transform, b => b.interactable = false));
+			}),
 			Popup<PopupFirstRankTutorial>("Close"),
 			Popup<PopupGamerServices>("OnAchievements OnLeaderboards Close"),
 			Popup<PopupGenericError>("Close", Stacked),
