@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -27,10 +28,27 @@ public sealed class GameRun : IDisposable
 	/// <summary>Starts the game again on the same data folder, as a player reopening it.</summary>
 	public void Start(bool firstLaunch = false, bool bot = false)
 	{
+		ClearEventHandlers();
 		Player.Start(Data, bot);
 		if (!firstLaunch)
 		{
 			PlayerPrefs.SetInt("FirstTimeStart", 0);
+		}
+	}
+
+	/// <summary>A new process starts with no EventManager handlers; here the last run's would stay.</summary>
+	static void ClearEventHandlers()
+	{
+		const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		Type simple = typeof(EventManager).GetNestedType("HolderSimple", flags);
+		((System.Collections.IDictionary)simple.GetField("s_eventMap", flags).GetValue(null)).Clear();
+		Type typed = typeof(EventManager).GetNestedType("Holder`1", flags);
+		foreach (Type type in typeof(EventManager).Assembly.GetTypes())
+		{
+			if (type.IsClass && !type.IsGenericTypeDefinition)
+			{
+				((System.Collections.IDictionary)typed.MakeGenericType(type).GetField("s_eventMap", flags).GetValue(null)).Clear();
+			}
 		}
 	}
 
