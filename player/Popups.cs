@@ -107,6 +107,9 @@ public static class Popups
 			Popup<PopupLevelFailed>("OnRestart OnDone"),
 			Popup<PopupLevelInfo>("m_playButton:OnPlay m_closeButton:OnClose", p =>
 			{
+				// The level's start shows over the curtain (its episode's background and the
+				// loading screen), which stays up until the level scene has loaded.
+				Scene.Set(p, "m_overlayType", PopupManager.OverlayType.Curtain);
 				Scene.Set(p, "m_stars", Many<Image>("Star", p.transform));
 				Localized("ChallengeText", p.transform, p.SetChallengeText);
 			}),
