@@ -108,15 +108,21 @@ public class MapTests
 	}
 
 	[Fact]
-	public void ServedGameConfigReordersTheLevelsThroughTheSdkAssetsStandIn()
+	public void ServedGameConfigReordersTheLevelsOnTheResumeAfterAFailedDownloadThroughTheSdkAssetsStandIn()
 	{
-		using (var game = new GameRun())
+		using (GameRun game = OnMap())
 		{
+			Assert.Contains("serverGameConfig_Ver1_0_0.json: missing assets", game.Output);
 			string config = File.ReadAllText(Path.Combine(Player.BaseDir, "SceneData", "gameConfigData.json"))
 				.Replace("\"Level2\"", "\"Swap\"").Replace("\"Level3\"", "\"Level2\"").Replace("\"Swap\"", "\"Level3\"");
 			Directory.CreateDirectory(Hatch.AssetsFolder);
 			File.WriteAllText(Path.Combine(Hatch.AssetsFolder, "serverGameConfig_Ver1_0_0.json"), config);
-			game.RunToScene("MapMeadow");
+			game.Run(1f);
+			Assert.Equal("Level2", GameManager.Instance.GetLevelDataNameByLevelIndex(1));
+
+			Engine.SendApplicationPause(true);
+			Engine.SendApplicationPause(false);
+			game.Run(1f);
 			Assert.Equal(new[] { "Level1", "Level3", "Level2", "Level4" }, GameManager.Instance.m_levels.Take(4).Select(l => l.Name));
 		}
 	}
