@@ -36,7 +36,10 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
-	/// <summary>A new process starts with no EventManager handlers; here the last run's would stay.</summary>
+	/// <summary>
+	/// A new process starts with no event handlers; here the last run's objects would stay
+	/// subscribed to EventManager and to the game's static events.
+	/// </summary>
 	static void ClearEventHandlers()
 	{
 		const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -45,9 +48,21 @@ public sealed class GameRun : IDisposable
 		Type typed = typeof(EventManager).GetNestedType("Holder`1", flags);
 		foreach (Type type in typeof(EventManager).Assembly.GetTypes())
 		{
-			if (type.IsClass && !type.IsGenericTypeDefinition)
+			if (!type.IsClass || type.IsGenericTypeDefinition)
 			{
-				((System.Collections.IDictionary)typed.MakeGenericType(type).GetField("s_eventMap", flags).GetValue(null)).Clear();
+				continue;
+			}
+			((System.Collections.IDictionary)typed.MakeGenericType(type).GetField("s_eventMap", flags).GetValue(null)).Clear();
+			foreach (FieldInfo field in type.GetFields(flags))
+			{
+				Delegate handlers = typeof(Delegate).IsAssignableFrom(field.FieldType) ? (Delegate)field.GetValue(null) : null;
+				foreach (Delegate handler in handlers != null ? handlers.GetInvocationList() : new Delegate[0])
+				{
+					if (handler.Target is UnityEngine.Object)
+					{
+						field.SetValue(null, Delegate.Remove((Delegate)field.GetValue(null), handler));
+					}
+				}
 			}
 		}
 	}
@@ -81,6 +96,7 @@ public sealed class GameRun : IDisposable
 	public void Dispose()
 	{
 		Engine.Reset(Data);
+		Directory.CreateDirectory("/tmp/testlogs"); File.WriteAllText("/tmp/testlogs/" + Guid.NewGuid().ToString("N") + ".log", Output);
 		Console.SetOut(m_console);
 		Directory.Delete(Data, true);
 	}
