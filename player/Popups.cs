@@ -121,8 +121,12 @@ public static class Popups
 					OnToggle(toggle, h);
 					Scene.Set(h, "m_toggle", toggle);
 				}));
+				// Select-all acts on the player's click only: the popup turning it off (a friend
+				// unselected) leaves the other friends selected.
 				Toggle selectAll = Ui<Toggle>("ToggleSelectAll", p.transform);
-				OnToggle(selectAll, p);
+				Button click = selectAll.gameObject.AddComponent<Button>();
+				click.onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), selectAll, typeof(Popups).GetMethod("Flip", BindingFlags.NonPublic | BindingFlags.Static)));
+				click.onClick.AddListener(p.OnSelectAll);
 				Scene.Set(p, "m_toggleSelectAll", selectAll);
 			}),
 			Popup<PopupNotEnoughCoins>("GoToShop OnClose", Stacked),
@@ -372,7 +376,7 @@ public static class Popups
 	// Toggles call a handler with no argument, as a persistent call of the toggle's event would;
 	// the delegate is closed over the target, so a copy of the prefab calls its own target.
 	static void ToggleChanged(HeartRequestItem item, bool on) { item.OnToggleChanged(); }
-	static void ToggleChanged(PopupMessages popup, bool on) { popup.OnSelectAll(); }
+	static void Flip(Toggle toggle) { toggle.isOn = !toggle.isOn; }
 
 	static void OnToggle<T>(Toggle toggle, T target)
 	{

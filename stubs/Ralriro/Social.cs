@@ -21,6 +21,8 @@ namespace Ralriro
 		public delegate void GetFriendsErrorCallback(int error);
 
 		readonly ServiceIdentity m_identity;
+		/// <summary>The linked profile whose friends this device has connected; a new Facebook login needs Connect again.</summary>
+		User.SocialNetworkProfile m_connected;
 
 		internal ServiceFriends(ServiceIdentity identity) { m_identity = identity; }
 
@@ -29,13 +31,13 @@ namespace Ralriro
 			SdkQueue.Post(() =>
 			{
 				User.SocialNetworkProfile profile = m_identity.FacebookProfile;
-				if (profile != null)
+				if (profile != null && profile == m_connected)
 				{
-					success(network, profile, profile);
+					success(network, profile, m_connected);
 				}
 				else
 				{
-					error(network, null, null, m_identity.AccountId == null ? IsConnectedError.IsConnectedErrorNotLoggedIn : IsConnectedError.IsConnectedErrorNotConnected);
+					error(network, profile, m_connected, m_identity.AccountId == null ? IsConnectedError.IsConnectedErrorNotLoggedIn : IsConnectedError.IsConnectedErrorNotConnected);
 				}
 			});
 		}
@@ -45,8 +47,8 @@ namespace Ralriro
 		{
 			SdkQueue.Post(() =>
 			{
-				User.SocialNetworkProfile profile = m_identity.FacebookProfile;
-				if (profile != null) success(network, profile);
+				m_connected = m_identity.FacebookProfile;
+				if (m_connected != null) success(network, m_connected);
 				else failure(network, ConnectError.ConnectErrorFailed);
 			});
 		}
@@ -95,12 +97,17 @@ namespace Ralriro
 		public delegate void AppRequestCallback(Response response);
 
 		readonly ServiceIdentity m_identity;
+		static string[] s_picked;
 
+		static Social() { UnityEngine.Engine.OnReset += () => s_picked = null; }
 		internal Social(ServiceIdentity identity) { m_identity = identity; }
 
+		/// <summary>A test's own call: the friends the user picks when the next requests ask (until the engine is reset).</summary>
+		public static void StandInPickFriends(params string[] facebookIds) { s_picked = facebookIds; }
+
 		/// <summary>
-		/// Fails without a linked Facebook login. Without recipients the network would ask the user
-		/// to pick friends; nobody is there to pick, so it ends as cancelled.
+		/// Fails without a linked Facebook login. Without recipients the network asks the user to
+		/// pick friends; unless a test has given the pick, nobody is there and it ends as cancelled.
 		/// </summary>
 		public void SendAppRequest(AppRequest request, Service service, AppRequestCallback callback)
 		{
@@ -109,7 +116,7 @@ namespace Ralriro
 			{
 				response.Result = Response.ResultType.Failed;
 			}
-			else if (request.UserIds == null || request.UserIds.Count == 0)
+			else if ((request.UserIds == null || request.UserIds.Count == 0) && (s_picked == null || s_picked.Length == 0))
 			{
 				response.Result = Response.ResultType.Cancelled;
 			}
@@ -126,7 +133,8 @@ namespace Ralriro
 
 	/// <summary>
 	/// Named score boards on the maker's backend, which keeps each account's best score per board
-	/// for the life of the process. A stand-in friend scores from its account id and the board's name.
+	/// for the life of the process. A stand-in friend that has not submitted to a board scores from
+	/// its account id and the board's name.
 	/// </summary>
 	public class ServiceLeaderboard
 	{
@@ -139,6 +147,15 @@ namespace Ralriro
 
 		internal ServiceLeaderboard(ServiceIdentity identity) { m_identity = identity; }
 
+		/// <summary>A test's own call: another account's game submits its score (e.g. a friend's last level to the map board).</summary>
+		public static void StandInSubmitScore(string accountId, string board, int score) { Submit(board + "\n" + accountId, score); }
+
+		static void Submit(string key, int score)
+		{
+			int best;
+			s_best[key] = s_best.TryGetValue(key, out best) ? Math.Max(best, score) : score;
+		}
+
 		public void SubmitScore(string board, int score, SubmitSuccessCallback success, ErrorCallback error)
 		{
 			SdkQueue.Post(() =>
@@ -149,8 +166,7 @@ namespace Ralriro
 					return;
 				}
 				string key = board + "\n" + m_identity.AccountId;
-				int best;
-				s_best[key] = s_best.TryGetValue(key, out best) ? Math.Max(best, score) : score;
+				Submit(key, score);
 				success(board, s_best[key]);
 			});
 		}
@@ -173,7 +189,9 @@ namespace Ralriro
 				}
 				foreach (User friend in m_identity.Friends())
 				{
-					scores.Add(new LeaderboardEntry { AccountId = friend.GetAccountId(), Name = friend.GetName(User.Type.TypeSocial), Score = FriendScore(friend.GetAccountId(), board) });
+					string id = friend.GetAccountId();
+					if (!s_best.TryGetValue(board + "\n" + id, out best)) best = FriendScore(id, board);
+					scores.Add(new LeaderboardEntry { AccountId = id, Name = friend.GetName(User.Type.TypeSocial), Score = best });
 				}
 				scores.Sort((a, b) => b.Score.CompareTo(a.Score));
 				success(board, scores);
