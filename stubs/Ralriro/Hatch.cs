@@ -1,5 +1,6 @@
-// Stand-in for the SDK's Unity facade (Hatch): it starts on first use, signs the device's guest in,
-// and hands out the services; also the sample screens' service manager and test-device helper.
+// Stand-in for the SDK's Unity facade (Hatch): it starts on first use, signs the device's account in
+// (a guest, or the Facebook user linked in an earlier run), and hands out the services; also the
+// sample screens' service manager and test-device helper.
 using System;
 using System.IO;
 using Ralriro;
@@ -54,7 +55,7 @@ public static class Hatch
 			if (s_session == null)
 			{
 				s_session = new Session();
-				s_session.Identity.Login(Identity.LoginMethod.LoginGuest, onLoginSuccess, onLoginError);
+				s_session.Identity.Login(Identity.LoginMethod.LoginAuto, onLoginSuccess, onLoginError);
 			}
 			return s_session;
 		}

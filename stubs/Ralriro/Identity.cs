@@ -49,7 +49,10 @@ namespace Ralriro
 			return users;
 		}
 
-		/// <summary>Every login gets its own access token. LoginAuto keeps the linked network, LoginGuest unlinks it.</summary>
+		/// <summary>
+		/// Every login gets its own access token. LoginAuto keeps the linked network (also from an
+		/// earlier run on the device), LoginGuest unlinks it.
+		/// </summary>
 		public void Login(LoginMethod method, LoginSuccessCallback success, LoginFailureCallback failure)
 		{
 			SdkQueue.Post(() =>
@@ -57,9 +60,18 @@ namespace Ralriro
 				m_accountId = DeviceAccountId();
 				if (method == LoginMethod.LoginFacebook)
 				{
-					m_facebook = new User.SocialNetworkProfile { SocialNetwork = User.SocialNetwork.SocialNetworkFacebook, Uid = m_accountId };
+					m_facebook = null;
+					File.WriteAllText(FacebookLinkPath, m_accountId);
 				}
 				else if (method == LoginMethod.LoginGuest)
+				{
+					File.Delete(FacebookLinkPath);
+				}
+				if (File.Exists(FacebookLinkPath))
+				{
+					m_facebook = m_facebook ?? new User.SocialNetworkProfile { SocialNetwork = User.SocialNetwork.SocialNetworkFacebook, Uid = m_accountId };
+				}
+				else
 				{
 					m_facebook = null;
 				}
@@ -74,7 +86,11 @@ namespace Ralriro
 			SdkQueue.Post(() => failure(ErrorCancelled, "sign-in view cancelled"));
 		}
 
-		public void Logout() { m_facebook = null; }
+		public void Logout()
+		{
+			m_facebook = null;
+			File.Delete(FacebookLinkPath);
+		}
 
 		public StatusCode GetStatus()
 		{
@@ -124,6 +140,9 @@ namespace Ralriro
 			if (checkUnique && StandInAccounts.Friends.Any(a => string.Equals(a.Name, nickname, StringComparison.OrdinalIgnoreCase))) return "the nickname is taken";
 			return null;
 		}
+
+		/// <summary>There while the device's account has the stand-in Facebook user linked.</summary>
+		static string FacebookLinkPath { get { return Path.Combine(Application.persistentDataPath, "ralriro-facebook.txt"); } }
 
 		/// <summary>The device's guest account, made on the first login and kept for the next runs.</summary>
 		static string DeviceAccountId()

@@ -103,6 +103,10 @@ public class SocialTests
 			Assert.False(Shown(hud, "m_connectToFacebookButton"));
 			Assert.True(Shown(hud, "m_inviteFriendsButton"));
 
+			game.Start();
+			game.RunToScene("MapMeadow");
+			game.RunUntil(() => Status == SocialEnums.NetworkStatus.Connected && SocialFriends.Instance.AllFriends.Count == 3, 5f);
+			hud = PopupManager.Instance.GetComponentInChildren<HudBottom>();
 			PopupSettings settings = Popup<PopupSettings>();
 			hud.OpenSettings();
 			game.RunUntil(settings.IsOpened, 2f);
