@@ -43,12 +43,17 @@ public class SocialTests
 		return game.Output.Split("GET /status/player").Length;
 	}
 
-	/// <summary>A friend's side of the game server: its own token, as its game would have it.</summary>
 	static JsonElement AsFriend(Ralriro.StandInAccounts.Account friend, string path, string body = null)
+	{
+		return AsAccount(friend.AccountId, path, body);
+	}
+
+	/// <summary>An account's side of the game server (a friend's game): its own token, as its game would have it.</summary>
+	static JsonElement AsAccount(string accountId, string path, string body = null)
 	{
 		using (var http = new HttpClient())
 		{
-			string url = BuildConfig.GameServerUrl + path + "?token=" + Ralriro.StandInAccounts.IssueToken(friend.AccountId);
+			string url = BuildConfig.GameServerUrl + path + "?token=" + Ralriro.StandInAccounts.IssueToken(accountId);
 			HttpResponseMessage reply = body == null ? http.GetAsync(url).Result : http.PostAsync(url, new StringContent(body)).Result;
 			Assert.True(reply.IsSuccessStatusCode, path);
 			return JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement.GetProperty("data");
@@ -70,6 +75,7 @@ public class SocialTests
 		AsFriend(friend, "/status/level", "{\"lastLevelIndex\":1,\"progress\":{\"" + level + "\":{\"score\":" + score + ",\"stars\":1}}}");
 	}
 
+	/// <summary>The player's account id, which the SDK stand-in also gives as its Facebook id.</summary>
 	static string Me
 	{
 		get { return Hatch.ServiceIdentity.GetUserProfile().GetSharedAccountId(); }
@@ -82,6 +88,41 @@ public class SocialTests
 			var m = (MailboxManager.MailboxMessage)Scene.Get(r, "m_message");
 			return m.messageType == messageType && m.senderId == sender;
 		});
+	}
+
+	static void Click(Component c, string field)
+	{
+		Button button = (Button)Scene.Get(c, field);
+		Assert.True(button.interactable && button.gameObject.activeInHierarchy, field);
+		button.onClick.Invoke();
+	}
+
+	/// <summary>A debug panel button, by its handler's name.</summary>
+	static void Cheat(string handler)
+	{
+		PopupManager.Instance.GetComponentInChildren<DebugPanel>(true).GetComponentsInChildren<Button>(true).First(b => b.name == "Button" + handler).onClick.Invoke();
+	}
+
+	static void OpenLeaderboard(GameRun game, int levelIndex)
+	{
+		PopupLeaderboard board = Popup<PopupLeaderboard>();
+		board.UpdateModel(levelIndex);
+		board.Open();
+		game.RunUntil(board.IsOpened, 2f);
+	}
+
+	/// <summary>The friend scores Level1 and brags; the player connects, accepts it from the inbox and is in the level.</summary>
+	static void PlayBragFrom(GameRun game, Ralriro.StandInAccounts.Account friend, int score)
+	{
+		FriendScores(friend, "Level1", score);
+		FriendSends(friend, Me, "LEVEL_BRAGGING", "Level1");
+		HudBottom hud = PopupManager.Instance.GetComponentInChildren<HudBottom>();
+		hud.ConnectToFacebook();
+		game.RunUntil(() => Status == SocialEnums.NetworkStatus.Connected && MailboxManager.Instance.Inbox.Count == 1, 5f);
+		hud.OpenInbox();
+		game.RunUntil(() => Popup<PopupMessages>().IsOpened() && Popup<PopupMessages>().GetComponentsInChildren<MessageBragItem>().Length == 1, 5f);
+		Click(Row<MessageBragItem>("LEVEL_BRAGGING", friend.FacebookId), "m_buttonAcceptBrag");
+		game.RunToScene("GameLevel");
 	}
 
 	[Fact]
@@ -124,28 +165,15 @@ public class SocialTests
 		}
 	}
 
-	static void Click(Component c, string field)
-	{
-		Button button = (Button)Scene.Get(c, field);
-		Assert.True(button.interactable && button.gameObject.activeInHierarchy, field);
-		button.onClick.Invoke();
-	}
-
-	static void Press(Component root, string button)
-	{
-		root.GetComponentsInChildren<Button>(true).First(b => b.name == "Button" + button).onClick.Invoke();
-	}
-
 	[Fact]
 	public void DummyNetworkFromTheDebugPanelConnectsSixFriendsWhoseEmptyLeaderboardAsksForInvitesAndIsKeptAcrossARestart()
 	{
 		using (GameRun game = OnMap())
 		{
-			DebugPanel debug = PopupManager.Instance.GetComponentInChildren<DebugPanel>(true);
-			Press(debug, "ToggleNetwork");
-			Press(debug, "ToggleNetwork");
+			Cheat("ToggleNetwork");
+			Cheat("ToggleNetwork");
 			Assert.Equal(SocialEnums.Network.Dummy, SocialFriends.Instance.CurrentSocialNetwork);
-			Press(debug, "ToggleIsDummyConnected");
+			Cheat("ToggleIsDummyConnected");
 			game.RunUntil(() => Status == SocialEnums.NetworkStatus.Connected, 2f);
 			Assert.Equal(6, SocialFriends.Instance.AllFriends.Count);
 			Assert.Equal("Test Player", SocialFriends.Instance.CurrentUser().Name);
@@ -160,7 +188,7 @@ public class SocialTests
 			game.RunUntil(() => Shown(Popup<PopupLeaderboard>(), "m_panelInviteFriends"), 2f);
 			Assert.True(Shown(Popup<PopupLeaderboard>(), "m_shakira"));
 
-			Press(PopupManager.Instance.GetComponentInChildren<DebugPanel>(true), "ToggleIsDummyConnected");
+			Cheat("ToggleIsDummyConnected");
 			Assert.Equal(SocialEnums.NetworkStatus.Disconnected, Status);
 			Assert.Empty(SocialFriends.Instance.AllFriends);
 		}
@@ -222,12 +250,7 @@ public class SocialTests
 			Assert.Contains("[analytics] social_network_request_sent", game.Output);
 			Assert.Equal(asked[0], FriendInbox(friends[0]).Length);
 			string me = Hatch.ServiceIdentity.GetUserProfile().GetLoggedInSocialNetwork().Uid;
-			foreach (int i in new[] { 1, 2 })
-			{
-				JsonElement message = FriendInbox(friends[i]).Last();
-				Assert.Equal("REQUEST_HEART", message.GetProperty("messageType").GetString());
-				Assert.Equal(me, message.GetProperty("senderId").GetString());
-			}
+			Assert.All(friends.Skip(1).Select(f => FriendInbox(f).Last()), m => Assert.Equal("REQUEST_HEART " + me, m.GetProperty("messageType").GetString() + " " + m.GetProperty("senderId").GetString()));
 
 			messages.UpdateModel(PopupMessages.MessagesMode.SendHearts, "map");
 			messages.Open();
@@ -249,7 +272,7 @@ public class SocialTests
 			FriendSends(friends[1], Me, "REQUEST_HEART");
 			FriendSends(friends[0], Me, "LEVEL_BRAGGING", "Level1");
 			FriendSends(friends[2], Me, "LEVEL_BRAGGING", "Level1");
-			Press(PopupManager.Instance.GetComponentInChildren<DebugPanel>(true), "SpendLife");
+			Cheat("SpendLife");
 			int lives = Inventory.Instance.LivesCount;
 			HudBottom hud = PopupManager.Instance.GetComponentInChildren<HudBottom>();
 			hud.ConnectToFacebook();
@@ -288,18 +311,10 @@ public class SocialTests
 		using (GameRun game = OnMap())
 		{
 			Ralriro.StandInAccounts.Account[] friends = Ralriro.StandInAccounts.Friends;
-			FriendScores(friends[2], "Level1", 30000);
-			FriendSends(friends[2], Me, "LEVEL_BRAGGING", "Level1");
-			HudBottom hud = PopupManager.Instance.GetComponentInChildren<HudBottom>();
-			hud.ConnectToFacebook();
-			game.RunUntil(() => Status == SocialEnums.NetworkStatus.Connected && MailboxManager.Instance.Inbox.Count == 1, 5f);
-			hud.OpenInbox();
-			game.RunUntil(() => Popup<PopupMessages>().IsOpened() && Popup<PopupMessages>().GetComponentsInChildren<MessageBragItem>().Length == 1, 5f);
-			Click(Row<MessageBragItem>("LEVEL_BRAGGING", friends[2].FacebookId), "m_buttonAcceptBrag");
-			game.RunToScene("GameLevel");
+			PlayBragFrom(game, friends[2], 30000);
 			int coins = Inventory.Instance.HardCoinsCount;
 
-			Press(PopupManager.Instance.GetComponentInChildren<DebugPanel>(true), "TwoStarLevel");
+			Cheat("TwoStarLevel");
 			PopupBragDialog dialog = Popup<PopupBragDialog>();
 			game.RunUntil(dialog.IsOpened, 5f);
 			Click(dialog, "m_buttonClaim");
@@ -323,14 +338,6 @@ public class SocialTests
 			game.RunUntil(() => FriendInbox(friends[0]).Last().GetProperty("senderId").GetString() == Me, 5f);
 			Assert.Equal("LEVEL_BRAGGING", FriendInbox(friends[0]).Last().GetProperty("messageType").GetString());
 		}
-	}
-
-	static void OpenLeaderboard(GameRun game, int levelIndex)
-	{
-		PopupLeaderboard board = Popup<PopupLeaderboard>();
-		board.UpdateModel(levelIndex);
-		board.Open();
-		game.RunUntil(board.IsOpened, 2f);
 	}
 
 	[Fact]
@@ -392,6 +399,25 @@ public class SocialTests
 			Ralriro.Social.StandInPickFriends(Ralriro.StandInAccounts.Friends[0].FacebookId);
 			Click(hud, "m_inviteFriendsButton");
 			game.RunUntil(() => !overlay.activeSelf && game.Output.Contains("request_type=invite is_gift_back=False place=map"), 2f);
+		}
+	}
+
+	[Fact]
+	public void BragLevelTiedIsLostAndPaysNothing_ThroughTheGameServerStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			PlayBragFrom(game, Ralriro.StandInAccounts.Friends[1], GameManager.Instance.GetLevelParams(0).m_starLimitSilver);
+			int coins = Inventory.Instance.HardCoinsCount;
+
+			Cheat("TwoStarLevel");
+			PopupBragDialog dialog = Popup<PopupBragDialog>();
+			game.RunUntil(() => dialog.IsOpened() && game.Output.Contains("POST /status/level -> 200"), 5f);
+			game.Run(0.5f);
+			Assert.True(Shown(dialog, "m_buttonOk"));
+			Assert.False(Shown(dialog, "m_buttonClaim"));
+			Assert.Equal(coins, AsAccount(Me, "/status/player").GetProperty("coins").GetInt32());
+			Assert.Equal(coins, Inventory.Instance.HardCoinsCount);
 		}
 	}
 }
