@@ -27,9 +27,9 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager, Sin
 		m_service = new AchievementServiceAndroidImpl();
 		var service = m_service as AchievementServiceAndroidImpl;
 		// Maps caller-side names to service ids; "stars" is the leaderboard used by ReportScore.
-		service.AddIdMapping("mirrorhunter", "YOUR_ACHIEVEMENT_ID_1");
-		service.AddIdMapping("treasureboxhunter", "YOUR_ACHIEVEMENT_ID_2");
-		service.AddIdMapping("diamondshunter", "YOUR_ACHIEVEMENT_ID_3");
+		service.AddIdMapping("mirrorbuster", "YOUR_ACHIEVEMENT_ID_1");
+		service.AddIdMapping("treasurehunter", "YOUR_ACHIEVEMENT_ID_2");
+		service.AddIdMapping("diamonddigger", "YOUR_ACHIEVEMENT_ID_3");
 		service.AddIdMapping("connectfacebook", "YOUR_ACHIEVEMENT_ID_4");
 		service.AddIdMapping("connecttwitter", "YOUR_ACHIEVEMENT_ID_5");
 		service.AddIdMapping("sendbrag", "YOUR_ACHIEVEMENT_ID_6");

@@ -57,6 +57,8 @@ namespace GooglePlayGames
 		/// <summary>Every progress report (by service id) and score report, in order.</summary>
 		public readonly List<KeyValuePair<string, double>> ReportedProgress = new List<KeyValuePair<string, double>>();
 		public readonly List<KeyValuePair<string, long>> ReportedScores = new List<KeyValuePair<string, long>>();
+		/// <summary>The screens shown to a signed-in player: "achievements", or a leaderboard id ("leaderboards" for all).</summary>
+		public readonly List<string> ShownUI = new List<string>();
 
 		public ILocalUser localUser { get { return m_user; } }
 
@@ -75,11 +77,13 @@ namespace GooglePlayGames
 
 		public void ShowAchievementsUI(Action<UIStatus> callback)
 		{
+			if (m_user.authenticated) ShownUI.Add("achievements");
 			if (callback != null) callback(m_user.authenticated ? UIStatus.Valid : UIStatus.NotAuthorized);
 		}
 
 		public void ShowLeaderboardUI(string leaderboardId, Action<UIStatus> callback)
 		{
+			if (m_user.authenticated) ShownUI.Add(leaderboardId ?? "leaderboards");
 			if (callback != null) callback(m_user.authenticated ? UIStatus.Valid : UIStatus.NotAuthorized);
 		}
 

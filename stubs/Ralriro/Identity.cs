@@ -31,11 +31,17 @@ namespace Ralriro
 		internal const int ErrorNotLoggedIn = 1;
 		internal const int ErrorCancelled = 2;
 
+		static string s_segment;
+
 		string m_accountId;
 		User.SocialNetworkProfile m_facebook;
 		string m_token;
 
+		static ServiceIdentity() { Engine.OnReset += () => s_segment = null; }
 		internal ServiceIdentity() { }
+
+		/// <summary>A test's own call: the backend puts the signed-in account in this segment (e.g. "coppa") until the engine is reset.</summary>
+		public static void StandInSetSegment(string segment) { s_segment = segment; }
 
 		/// <summary>The signed-in account; null until the first login completes.</summary>
 		internal string AccountId { get { return m_accountId; } }
@@ -100,11 +106,11 @@ namespace Ralriro
 			});
 		}
 
-		/// <summary>The user's segment on the maker's backend: guests and Facebook users.</summary>
+		/// <summary>The user's segment on the maker's backend: guests and Facebook users, unless a test set another.</summary>
 		public string GetSegment()
 		{
 			StatusCode status = GetStatus();
-			return status == StatusCode.UserNotLoggedIn ? string.Empty : status == StatusCode.UserGuest ? "guest" : "registered";
+			return status == StatusCode.UserNotLoggedIn ? string.Empty : s_segment ?? (status == StatusCode.UserGuest ? "guest" : "registered");
 		}
 
 		public void ValidateNickname(string nickname, bool checkUnique, ValidateNicknameSuccessCallback success, ValidateNicknameFailureCallback failure)

@@ -1,5 +1,6 @@
-// Stand-in for Unity's Android Java bridge (AndroidJava*, AndroidJNI*): this machine has no Java device, so every call does nothing and returns a default.
+// Stand-in for Unity's Android Java bridge (AndroidJava*, AndroidJNI*): this machine has no Java device, so every call does nothing and returns a default; static calls are recorded.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -12,12 +13,24 @@ namespace UnityEngine
 
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		/// <summary>The static calls made on Java classes, e.g. "com.flurry.android.FlurryAgent.logEvent(level_started, java.util.HashMap)"; cleared by Engine.Reset.</summary>
+		public static readonly List<string> StandInStaticCalls = new List<string>();
+
+		readonly string m_className;
+
+		static AndroidJavaObject() { Engine.OnReset += StandInStaticCalls.Clear; }
+		public AndroidJavaObject(string className, params object[] args) { m_className = className; }
 
 		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Nothing<ReturnType>(); }
-		public void CallStatic(string methodName, params object[] args) { }
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Nothing<ReturnType>(); }
+		public void CallStatic(string methodName, params object[] args) { Record(methodName, args); }
+
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
+		{
+			Record(methodName, args);
+			return Nothing<ReturnType>();
+		}
+
 		public FieldType Get<FieldType>(string fieldName) { return Nothing<FieldType>(); }
 		public void Set<FieldType>(string fieldName, FieldType val) { }
 		public FieldType GetStatic<FieldType>(string fieldName) { return Nothing<FieldType>(); }
@@ -25,6 +38,12 @@ namespace UnityEngine
 		public IntPtr GetRawObject() { return IntPtr.Zero; }
 		public IntPtr GetRawClass() { return IntPtr.Zero; }
 		public void Dispose() { }
+		public override string ToString() { return m_className; }
+
+		void Record(string methodName, object[] args)
+		{
+			StandInStaticCalls.Add(m_className + "." + methodName + "(" + string.Join(", ", args) + ")");
+		}
 
 		/// <summary>default(T), except that a Java object answer is a dummy object, so chained calls don't fail.</summary>
 		static T Nothing<T>()

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using GooglePlayGames;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Platform services (Play Games, Twitter, music download, analytics), the SDK sample screens and the debug tools.</summary>
+public class PlatformTests
+{
+	static GameRun OnMap()
+	{
+		var game = new GameRun();
+		game.RunToScene("MapMeadow");
+		return game;
+	}
+
+	static bool Reported(List<KeyValuePair<string, double>> reports, string id, double percent)
+	{
+		return reports.Contains(new KeyValuePair<string, double>(id, percent));
+	}
+
+	[Fact]
+	public void PlayGamesSignsInAtStartAndGetsProgressScoreUnlocksAndUi_ThroughTheGooglePlayGamesStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			Assert.True(Social.localUser.authenticated);
+			Assert.Equal(1, PlayerPrefs.GetInt("GPGS.ShouldAuthOnStart"));
+			PlayGamesPlatform gpgs = PlayGamesPlatform.Instance;
+			GameProgress.Instance.AddBrokenMirror(0, 25);
+			GameProgress.Instance.SetLevelStars("Level1", 3);
+			Assert.Contains(new KeyValuePair<string, long>("YOUR_LEADERBOARD_ID_1", 3), gpgs.ReportedScores);
+			GameManager.Instance.GoToMap();
+			game.RunUntil(() => Reported(gpgs.ReportedProgress, "YOUR_ACHIEVEMENT_ID_1", 50.0), 5f);
+			Hud<HudBottom>().ConnectToFacebook();
+			game.RunUntil(() => Reported(gpgs.ReportedProgress, "YOUR_ACHIEVEMENT_ID_4", 100.0), 10f);
+
+			// A declined sign-in keeps the next start from signing in; the gamer services button signs in first.
+			PlayerPrefs.SetInt("GPGS.ShouldAuthOnStart", 0);
+			game.Start();
+			game.RunToScene("MapMeadow");
+			Assert.False(Social.localUser.authenticated);
+			var popup = PopupManager.Instance.GetPopup<PopupGamerServices>();
+			Hud<HudBottom>().OpenGamerServices();
+			game.RunUntil(popup.IsOpened, 2f);
+			popup.OnAchievements();
+			popup.OnLeaderboards();
+			Hud<HudBottom>().OpenAchievements();
+			Assert.Equal(new[] { "achievements", "leaderboards", "achievements" }, PlayGamesPlatform.Instance.ShownUI);
+		}
+	}
+
+	[Fact]
+	public void TwitterAsksACoppaPlayersAgeThroughTheSdkDialogStandInAndStaysOffWithoutTheBuildFlag()
+	{
+		using (var game = new GameRun())
+		{
+			Ralriro.ServiceIdentity.StandInSetSegment("coppa");
+			game.RunToScene("MapMeadow");
+			HudBottom hud = Hud<HudBottom>();
+			hud.ConnectToTwitter();
+			game.Run(0.5f);
+			Assert.Equal(-1, GameProgress.Instance.IsAdultUser());
+			Ralriro.AgeGenderQuery.StandInSetAnswer(DateTime.Today.AddYears(-12), "f");
+			hud.ConnectToTwitter();
+			game.Run(0.5f);
+			Assert.Equal(0, GameProgress.Instance.IsAdultUser());
+			Ralriro.AgeGenderQuery.StandInSetAnswer(DateTime.Today.AddYears(-13), "f");
+			hud.OpenTwitter();
+			game.Run(0.5f);
+			Assert.Equal(1, GameProgress.Instance.IsAdultUser());
+
+			// The remote config enables Twitter, but this build's gameConfig.json has no "twitter" flag.
+			Assert.True(((GameConfig.ConfigData)Scene.Get(GameConfig.Instance, "m_data")).twitterEnabled);
+			Assert.False(GameConfig.Instance.IsTwitterEnabled);
+			hud.ConnectToTwitter();
+			game.Run(2f);
+			Assert.DoesNotContain(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.(Initialize|Login|GuestLogin|ShowTimeline)\("));
+			Assert.All(hud.GetComponentsInChildren<TwitterButton>(), b => Assert.False(b.GetComponent<UnityEngine.UI.Button>().interactable));
+		}
+	}
+
+	static T Hud<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	[Fact]
+	public void MapDownloadsTheWorldMusicThroughTheSdkAssetsStandInAndALevelPlaysItsWorldsTrack()
+	{
+		using (var game = new GameRun())
+		{
+			Directory.CreateDirectory(Hatch.AssetsFolder);
+			foreach (int world in new[] { 1, 2, 3 })
+			{
+				File.WriteAllBytes(Path.Combine(Hatch.AssetsFolder, "IngameMusicWorld" + world + ".mp3"), new byte[] { 0xFF, 0xFB });
+			}
+			game.RunToScene("MapMeadow");
+			Fabric.Component group = Fabric.FabricManager.Instance.GetComponentByName(MusicDownloader.FabricIngameMusicGroupPath + "_World1");
+			game.RunUntil(() => group.gameObject.activeSelf, 2f);
+			var track = group.GetComponentInChildren<Fabric.WwwAudioComponent>();
+			Assert.Equal("file:///" + Path.Combine(Hatch.AssetsFolder, "IngameMusicWorld1.mp3"), track.AudioClipReference);
+			Assert.True(track.IsInitialised);
+
+			GameProgress.Instance.SetLastLevelIndex(5);
+			GameManager.Instance.StartLevel(5);
+			game.RunToScene("GameLevel");
+			Assert.Contains(Fabric.EventManager.Instance.Posted, e => e.ToString() == "Play/Music/Ingame/World1 PlaySound");
+		}
+	}
+
+	[Fact]
+	public void EveryAnalyticsEventReachesTheSdkLogAndFlurrysAndroidCall()
+	{
+		using (var game = new GameRun(firstLaunch: true))
+		{
+			game.RunToScene("GameLevel");
+			LevelManager.Instance.DebugLevelFailed();
+			game.RunUntil(() => game.Output.Contains("[analytics] level_failed"), 5f);
+			GameManager.Instance.GoToMap();
+			game.RunToScene("MapMeadow");
+			Hud<HudBottom>().ConnectToFacebook();
+			game.RunUntil(() => game.Output.Contains("[analytics] social_network_connected"), 10f);
+			PopupManager.Instance.GetPopup<PopupAppRator>().OnFun();
+
+			string[] events = Regex.Matches(game.Output, @"^\[analytics\] (\S+)", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+			string[] flurry = AndroidJavaObject.StandInStaticCalls.Select(c => Regex.Match(c, @"^com\.flurry\.android\.FlurryAgent\.logEvent\(([^,]+), java\.util\.HashMap\)$")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
+			Assert.Equal(events, flurry);
+			Assert.Contains("rate_app_result", events);
+			Assert.Contains("com.flurry.android.FlurryAgent.onStartSession(java.lang.Object)", AndroidJavaObject.StandInStaticCalls);
+		}
+	}
+}
