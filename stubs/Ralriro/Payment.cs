@@ -20,7 +20,16 @@ namespace Ralriro
 		string m_provider;
 		bool m_initialized;
 
-		static Payment() { Engine.OnReset += () => s_payNextPurchase = false; }
+		/// <summary>A reset engine starts with an empty store: the start adds the products again.</summary>
+		static Payment()
+		{
+			Engine.OnReset += () =>
+			{
+				s_payNextPurchase = false;
+				s_store.Clear();
+			};
+		}
+
 		internal Payment(IntPtr cPtr, bool cMemoryOwn) { m_cPtr = cPtr; }
 
 		internal static ServicePayment Create(string provider)

@@ -14,7 +14,11 @@ namespace Ralriro
 		public enum ErrorCode { KeyNotFound }
 	}
 
-	/// <summary>Key/value storage kept in a file under persistentDataPath; with one device there is never a conflict.</summary>
+	/// <summary>
+	/// Key/value storage of the account, kept in a file under persistentDataPath. A key another device
+	/// changed since this one last read it is a conflict on the next Set: the conflict callback
+	/// chooses the value kept.
+	/// </summary>
 	public class ServiceStorage : Storage
 	{
 		public delegate void SetSuccessCallback(string key);
@@ -22,19 +26,40 @@ namespace Ralriro
 		public delegate void ErrorCallback(string key, ErrorCode errorCode);
 		public delegate string ConflictCallback(string key, string localValue, string remoteValue);
 
+		static readonly HashSet<string> s_changedElsewhere = new HashSet<string>();
+
+		static ServiceStorage() { Engine.OnReset += s_changedElsewhere.Clear; }
+
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "ralriro-storage.json"); } }
 
+		/// <summary>A test's own call: another device of the account stores this value.</summary>
+		public static void StandInSetOnOtherDevice(string key, string value)
+		{
+			Write(key, value);
+			s_changedElsewhere.Add(key);
+		}
+
 		public void Set(string key, string value, SetSuccessCallback success, ErrorCallback error, ConflictCallback conflict)
+		{
+			SdkQueue.Post(() =>
+			{
+				string remote;
+				Write(key, s_changedElsewhere.Remove(key) && Read().TryGetValue(key, out remote) && remote != value ? conflict(key, value, remote) : value);
+				success(key);
+			});
+		}
+
+		static void Write(string key, string value)
 		{
 			Dictionary<string, string> values = Read();
 			values[key] = value;
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
-			SdkQueue.Post(() => success(key));
 		}
 
 		public void Get(string key, GetSuccessCallback success, ErrorCallback error)
 		{
 			string value;
+			s_changedElsewhere.Remove(key);
 			bool found = Read().TryGetValue(key, out value);
 			SdkQueue.Post(() =>
 			{

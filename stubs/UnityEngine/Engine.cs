@@ -96,9 +96,10 @@ namespace UnityEngine
 			for (int i = 0; i < steps; i++) Coroutine.RunFixedStep();
 			Raise(BeforeUpdate);
 			MonoBehaviour.RunStart();
-			MonoBehaviour.RunUpdate(false);
+			MonoBehaviour.RunUpdate(m => m.Update);
 			Coroutine.RunFrame();
-			MonoBehaviour.RunUpdate(true);
+			MonoBehaviour.RunUpdate(m => m.LateUpdate);
+			MonoBehaviour.RunUpdate(m => m.OnGUI);
 			Coroutine.RunEndOfFrame();
 			Object.ProcessDestroys();
 			if (s_pendingScene != null)

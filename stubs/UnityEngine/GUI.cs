@@ -1,4 +1,6 @@
-// Stand-in for Unity's immediate-mode GUI and Gizmos: nothing is drawn and no control is ever pressed.
+// Stand-in for Unity's immediate-mode GUI and Gizmos: nothing is drawn, and a button is pressed only by a test's click.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public static class Gizmos
@@ -18,7 +20,14 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static bool Button(Rect position, string text) { return false; }
+		static readonly List<string> s_clicks = new List<string>();
+
+		static GUI() { Engine.OnReset += s_clicks.Clear; }
+
+		/// <summary>A test's own click: the next button drawn (in OnGUI) with exactly this text is pressed, once.</summary>
+		public static void StandInClick(string text) { s_clicks.Add(text); }
+
+		public static bool Button(Rect position, string text) { return s_clicks.Remove(text); }
 		public static bool Button(Rect position, Texture image) { return false; }
 		public static void Label(Rect position, string text) { }
 		public static string TextField(Rect position, string text) { return text; }

@@ -153,12 +153,12 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Sends a message without parameters (Update, LateUpdate) to the started, enabled behaviours.</summary>
-		internal static void RunUpdate(bool late)
+		/// <summary>Sends a message without parameters (Update, LateUpdate, OnGUI) to the started, enabled behaviours.</summary>
+		internal static void RunUpdate(Func<MessageTable, MethodInfo> message)
 		{
 			foreach (MonoBehaviour mb in Snapshot())
 			{
-				MethodInfo m = late ? mb.Messages.LateUpdate : mb.Messages.Update;
+				MethodInfo m = message(mb.Messages);
 				if (m != null && mb.m_started && mb.m_onEnabled && !mb.m_destroyed) mb.Call(m);
 			}
 		}
@@ -188,7 +188,7 @@ namespace UnityEngine
 		static readonly Dictionary<Type, MessageTable> s_tables = new Dictionary<Type, MessageTable>();
 		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit;
+		public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit;
 
 		public static MessageTable For(Type type)
 		{
@@ -198,7 +198,7 @@ namespace UnityEngine
 				t = new MessageTable
 				{
 					Awake = Find(type, "Awake"), OnEnable = Find(type, "OnEnable"), Start = Find(type, "Start"),
-					Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"), OnDisable = Find(type, "OnDisable"),
+					Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"), OnGUI = Find(type, "OnGUI"), OnDisable = Find(type, "OnDisable"),
 					OnDestroy = Find(type, "OnDestroy"), OnApplicationQuit = Find(type, "OnApplicationQuit"),
 					OnApplicationPause = Find(type, "OnApplicationPause", typeof(bool)),
 				};

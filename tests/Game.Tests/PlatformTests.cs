@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using GooglePlayGames;
 using UnityEngine;
@@ -131,6 +132,120 @@ public class PlatformTests
 			Assert.Equal(events, flurry);
 			Assert.Contains("rate_app_result", events);
 			Assert.Contains("com.flurry.android.FlurryAgent.onStartSession(java.lang.Object)", AndroidJavaObject.StandInStaticCalls);
+		}
+	}
+
+	static T Screen<T>() where T : TutorialView
+	{
+		return new GameObject(typeof(T).Name).AddComponent<T>();
+	}
+
+	static object Field<T>(T screen, string name)
+	{
+		return typeof(T).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(screen);
+	}
+
+	static void Click(GameRun game, string button, Func<bool> done)
+	{
+		GUI.StandInClick(button);
+		game.RunUntil(done, 5f);
+	}
+
+	[Fact]
+	public void UserSampleScreenLogsInChecksTheAgeAndANicknameAndRegistersTheDevice_ThroughTheSdkStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			User screen = Screen<User>();
+			Func<string> info = () => (string)Field(screen, "m_userInfo"), status = () => (string)Field(screen, "m_status");
+			Click(game, "Login with Facebook", () => info().Contains("First Name : Sam"));
+			Click(game, "Logout", () => status() == "Logged out.");
+			Assert.Contains("First Name : ,", info());
+			Click(game, "Login with UI", () => status() == "Login error: sign-in view cancelled");
+			Click(game, "Guest Login", () => status() == "Logged in");
+			Assert.Contains("Account Id : " + Hatch.ServiceIdentity.GetUserProfile().GetSharedAccountId(), info());
+			Ralriro.AgeGenderQuery.StandInSetAnswer(DateTime.Today.AddYears(-30), "m");
+			Click(game, "Age Gender Query", () => status() == "Success");
+			Assert.StartsWith("Query successful: age = 30", info());
+			Click(game, "Validate Nickname", () => info().Contains("isValid = False"));
+			string device = Ralriro.TestDevice.GetDeviceName();
+			Click(game, "Register device\n" + device, () => (string)Field(screen, "m_registeringStatus") == " ok");
+			Click(game, "Ungregister Device\n" + device, () => (string)Field(screen, "m_unregisteringStatus") == " ok");
+		}
+	}
+
+	[Fact]
+	public void PaymentSampleScreenBuysUnpaidRestoresAndConsumesAPaidVoucher_ThroughTheBillingStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			PaymentUI screen = Screen<PaymentUI>();
+			Func<string> last = () => (string)Field(screen, "_lastEvent");
+			game.RunUntil(() => last() == "Payment provider initialized iOSStore", 2f);
+			Click(game, "coinsbundle1_99", () => last() == "Purchase failed, status: 2 payment status: PurchaseNotPaid");
+			Click(game, "Restore", () => last() == "Restore success iOSStore");
+			Click(game, "Consume One", () => last() == "Nothing to consume !!!");
+			Ralriro.Payment.StandInPayNextPurchase();
+			Click(game, "coinsbundle4_99", () => last() == "Purchase success PurchaseSucceeded");
+			Click(game, "Fetch Wallet", () => last() == "Wallet fetch success iOSStore vouchers: 1");
+			Click(game, "Consume One", () => last() == "Voucher consume success");
+			Click(game, "Get Vouchers", () => last() == "Get Vouchers number: 0");
+			Click(game, "Simulator", () => last() == "Payment provider initialized Simulator");
+		}
+	}
+
+	[Fact]
+	public void StorageSampleScreenSetsGetsAndKeepsItsValueInAConflict_ThroughTheSdkStorageStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			StorageTutorial screen = Screen<StorageTutorial>();
+			Func<string> debug = () => (string)Field(screen, "m_storageDebug");
+			Click(game, "Set", () => debug() == "Successfully set: 'TestKey' to 'TestValue'");
+			Click(game, "Get", () => debug() == "Got value: 'TestKey' = 'TestValue'");
+			Ralriro.ServiceStorage.StandInSetOnOtherDevice("TestKey", "OtherValue");
+			Click(game, "Set", () => debug().StartsWith("Successfully set"));
+			Assert.Contains("[Storage] Got a conflict and resolved it by using the local value", game.Output);
+			Click(game, "Get", () => debug() == "Got value: 'TestKey' = 'TestValue'");
+		}
+	}
+
+	[Fact]
+	public void RewardSampleScreenShowsAReadyVideoAndCountsItsReward_ThroughTheAdsStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			RewardTutorial screen = Screen<RewardTutorial>();
+			game.Run(0.5f);
+			Assert.False((bool)Field(screen, "m_rewardReady"));
+			Ralriro.ServiceAds.StandInMakeReady("RewardVideo", Ralriro.Ads.RewardResult.RewardCompleted);
+			game.RunUntil(() => (bool)Field(screen, "m_rewardReady"), 1f);
+			Click(game, "Watch video to get super powers", () => (int)Field(screen, "m_rewards") == 1);
+			game.RunUntil(() => !(bool)Field(screen, "m_rewardReady"), 1f);
+		}
+	}
+
+	[Fact]
+	public void ShopSampleScreenListsProductsWithTheirIconsAndReloads_ThroughTheBillingAndAssetsStandIns()
+	{
+		using (GameRun game = OnMap())
+		{
+			byte[] png = new byte[24];
+			new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }.CopyTo(png, 0);
+			png[19] = 40;
+			png[23] = 20;
+			string icon = Path.Combine(Hatch.AssetsFolder, "coins_icon.png");
+			Directory.CreateDirectory(Hatch.AssetsFolder);
+			File.WriteAllBytes(icon, png);
+			Ralriro.Payment.StandInAddStoreProduct("coinsbundle1_99", "200 coins", "$1.99", 1.99, new Ralriro.StringDict { { "iconName", "coins_icon.png" } });
+
+			ShopTutorial screen = Screen<ShopTutorial>();
+			Func<string> status = () => (string)Field(screen, "m_pageStatus");
+			game.RunUntil(() => status() == "Ready", 2f);
+			Assert.Equal(40, ((Dictionary<string, Texture2D>)Field(screen, "m_assets"))["200 coins"].width);
+			File.Delete(icon);
+			Click(game, "Reload", () => status().StartsWith("Asset loading failed"));
+			Assert.Empty((Ralriro.CatalogProducts)Field(screen, "m_products"));
 		}
 	}
 }
