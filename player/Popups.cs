@@ -310,31 +310,74 @@ public static class Popups
 		return curtain;
 	}
 
-	/// <summary>A debug panel with a button for each of its handlers, grouped in tabs.</summary>
+	/// <summary>
+	/// A debug panel with a button for each of its handlers, grouped in tabs. The debug panel's tab
+	/// bar activates each tab; handlers that take an object get it from the control beside them
+	/// (the typed amount, a switch, the label the answer goes to).
+	/// </summary>
 	static T Panel<T>(string name, Transform parent) where T : MonoBehaviour
 	{
 		T panel = Ui<T>(name, parent);
 		Transform tabs = Ui("Tabs", panel.transform).transform;
-		if (panel is DebugPanel)
+		DebugPanel debug = panel as DebugPanel;
+		if (debug != null)
 		{
 			GameObject prefab = Engine.NewPrefab("ConfigButton");
 			prefab.AddComponent<RectTransform>();
 			prefab.AddComponent<Button>();
 			Ui<Text>("Text", prefab.transform);
+			Transform configs = Ui("ConfigsPanel", tabs).transform;
+			Transform cheats = Ui("Cheats", tabs).transform;
 			Scene.Set(panel, "m_panelsRoot", tabs);
 			Scene.Set(panel, "m_tabPanel", Ui("TabBar", tabs).transform);
 			Scene.Set(panel, "m_configsButtonPrefab", prefab);
-			Scene.Set(panel, "m_configsButtonParent", Ui("Configs", tabs).transform);
-			Scene.Set(panel, "m_currentNetworkButton", Labelled(Ui<Button>("CurrentNetwork", tabs)));
-			Scene.Set(panel, "m_isDummyConnectedButton", Labelled(Ui<Button>("IsDummyConnected", tabs)));
+			Scene.Set(panel, "m_configsButtonParent", Ui("Configs", configs).transform);
+			Scene.Set(panel, "m_configsCurrentConfigId", Ui<Text>("ConfigId", configs));
+			Scene.Set(panel, "m_configsConfigText", Ui<Text>("ConfigText", configs));
+			Scene.Set(panel, "m_currentNetworkButton", Labelled(NewButton("CurrentNetwork", cheats, debug.ToggleNetwork)));
+			Scene.Set(panel, "m_isDummyConnectedButton", Labelled(NewButton("IsDummyConnected", cheats, debug.ToggleIsDummyConnected)));
 		}
 		foreach (MethodInfo method in typeof(T).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
 		{
-			if (method.ReturnType == typeof(void) && method.GetParameters().Length == 0 && !method.IsSpecialName)
+			ParameterInfo[] parameters = method.GetParameters();
+			if (method.ReturnType != typeof(void) || method.IsSpecialName || debug != null && (method.Name == "ToggleNetwork" || method.Name == "ToggleIsDummyConnected"))
 			{
-				string tab = method.Name.StartsWith("Server") ? "Server" : method.Name.StartsWith("On") && char.IsUpper(method.Name[2]) ? "Popups" : "Cheats";
-				Transform tabRoot = tabs.Find(tab) ?? Ui(tab, tabs).transform;
+				continue;
+			}
+			string tab = method.Name.StartsWith("Server") ? "Server" : method.Name.StartsWith("On") && char.IsUpper(method.Name[2]) ? "Popups" : "Cheats";
+			Transform tabRoot = tabs.Find(tab) ?? Ui(tab, tabs).transform;
+			if (parameters.Length == 0)
+			{
 				Wire(panel, method.Name, tabRoot);
+			}
+			else if (parameters.Length == 1 && parameters[0].HasDefaultValue)
+			{
+				MethodInfo handler = method;
+				NewButton(method.Name, tabRoot, () => handler.Invoke(panel, new[] { parameters[0].DefaultValue }));
+			}
+			else if (parameters.Length == 1 && parameters[0].ParameterType == typeof(GameObject) && method.Name != "ActivateTab")
+			{
+				MethodInfo handler = method;
+				if (parameters[0].Name == "toggle")
+				{
+					Toggle toggle = Ui<Toggle>("Toggle" + method.Name, tabRoot);
+					toggle.onValueChanged.AddListener(on => handler.Invoke(panel, new object[] { toggle.gameObject }));
+					continue;
+				}
+				GameObject value = null;
+				Button button = NewButton(method.Name, tabRoot, () => handler.Invoke(panel, new object[] { value }));
+				value = parameters[0].Name == "inputField" ? Ui(method.Name + "Amount", tabRoot, typeof(InputField)) : Ui<Text>("Text", button.transform).gameObject;
+			}
+		}
+		if (debug != null)
+		{
+			foreach (Transform tab in tabs)
+			{
+				GameObject panelOfTab = tab.gameObject;
+				if (tab.name != "TabBar")
+				{
+					NewButton("Tab" + tab.name, tabs.Find("TabBar"), () => debug.ActivateTab(panelOfTab));
+				}
 			}
 		}
 		return Fill(panel);

@@ -248,4 +248,220 @@ public class PlatformTests
 			Assert.Empty((Ralriro.CatalogProducts)Field(screen, "m_products"));
 		}
 	}
+
+	static DebugPanel OpenDebugPanel(GameRun game)
+	{
+		PopupManager.Instance.ToggleDebugPanel();
+		game.Run(0.1f);
+		return PopupManager.Instance.DebugPanel;
+	}
+
+	static void Press(Component panel, string button)
+	{
+		panel.transform.Find("Tabs/" + button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+	}
+
+	static void Tap(GameRun game, KeyCode key)
+	{
+		Input.SetKey(key, true);
+		game.Run(0.05f);
+		Input.SetKey(key, false);
+		game.Run(0.05f);
+	}
+
+	[Fact]
+	public void DebugPanelShowsByKeyPOrItsDebugBuildToggleAndSwitchesTabs()
+	{
+		using (GameRun game = OnMap())
+		{
+			PopupManager manager = PopupManager.Instance;
+			DebugPanel panel = manager.DebugPanel;
+			Assert.False(panel.gameObject.activeSelf);
+			Tap(game, KeyCode.P);
+			Assert.True(panel.gameObject.activeSelf);
+			var toggle = (GameObject)Scene.Get(manager, "m_buttonToggleDebugPanel");
+			Assert.True(toggle.activeInHierarchy);
+			toggle.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.False(panel.gameObject.activeSelf);
+			((GameObject)Scene.Get(manager, "m_buttonToggleDebugNetworkPanel")).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.True(UnityEngine.Object.FindObjectOfType<DebugNetworkPanel>().gameObject.activeSelf);
+
+			OpenDebugPanel(game);
+			Press(panel, "TabBar/ButtonTabServer");
+			Assert.True(panel.transform.Find("Tabs/Server").gameObject.activeSelf);
+			Assert.False(panel.transform.Find("Tabs/Cheats").gameObject.activeSelf);
+			Assert.Equal("Server", PlayerPrefs.GetString("DebugPanelActiveTab"));
+			// This build's gameConfig.json has no "testConfigs" flag: the configs tab lists none to load.
+			Press(panel, "TabBar/ButtonTabConfigsPanel");
+			Assert.Equal(GameConfig.Instance.ConfigId, panel.transform.Find("Tabs/ConfigsPanel/ConfigId").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal(0, panel.transform.Find("Tabs/ConfigsPanel/Configs").childCount);
+		}
+	}
+
+	[Fact]
+	public void DebugPanelOpensEachPopup()
+	{
+		using (GameRun game = OnMap())
+		{
+			DebugPanel panel = OpenDebugPanel(game);
+			var opened = new HashSet<Type>();
+			foreach (UnityEngine.UI.Button button in panel.transform.Find("Tabs/Popups").GetComponentsInChildren<UnityEngine.UI.Button>())
+			{
+				// Its popup is asked for level index 100; the levels here end at 8.
+				if (button.name == "ButtonOnCharacterChallenge")
+				{
+					continue;
+				}
+				button.onClick.Invoke();
+				game.RunUntil(PopupManager.Instance.IsAnyPopupOpen, 2f);
+				opened.UnionWith(PopupManager.Instance.GetComponentsInChildren<PopupBase>().Where(p => p.IsOpened()).Select(p => p.GetType()));
+				PopupManager.Instance.CloseAllPopups();
+				game.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpen(), 3f);
+			}
+			// Every popup but the ad promo, which has no button here.
+			Type[] all = PopupManager.Instance.GetComponentsInChildren<PopupBase>(true).Select(p => p.GetType()).ToArray();
+			Assert.Equal(new[] { typeof(PopupCharacterChallenge), typeof(PopupMainMenuPromo) }, all.Except(opened).OrderBy(t => t.Name));
+		}
+	}
+
+	static UnityEngine.UI.InputField Typed(Component panel, string field, string text)
+	{
+		var input = (UnityEngine.UI.InputField)Scene.Get(panel, field);
+		input.text = text;
+		return input;
+	}
+
+	[Fact]
+	public void DebugPanelUnlocksAndThreeStarsLevelsAndResetsLocalData()
+	{
+		using (GameRun game = OnMap())
+		{
+			DebugPanel panel = OpenDebugPanel(game);
+			GameProgress progress = GameProgress.Instance;
+			Press(panel, "Cheats/ButtonUnlockAll");
+			Assert.Equal(GameManager.Instance.LevelsCount - 1, progress.LastLevelIndex);
+			Typed(panel, "m_unlockUpTo", "5");
+			Press(panel, "Cheats/ButtonUnlockUpTo");
+			Assert.Equal(4, progress.LastLevelIndex);
+			game.Run(1f);
+
+			Typed(panel, "m_threeStarUpTo", "2");
+			Press(panel, "Cheats/ButtonThreeStarUpTo");
+			Assert.Equal(2, progress.LastLevelIndex);
+			Assert.Equal(new[] { 3, 3, 0 }, new[] { "Level1", "Level2", "Level3" }.Select(progress.GetLevelStars));
+			Assert.Equal(GameManager.Instance.GetLevelParams(1).m_starLimitGold, progress.GetLevelScore("Level2"));
+			int best = 0;
+			Hatch.ServiceLeaderboard.FetchScores(LeaderboardManager.STARS_LEADERBOARD_NAME, (board, scores) => best = scores.Max(x => x.Score), null);
+			game.RunUntil(() => best == 6, 2f);
+
+			Press(panel, "Cheats/ButtonResetLocalData");
+			Assert.Equal(0, progress.LastLevelIndex);
+			Assert.Equal(0, progress.CountAllStars());
+		}
+	}
+
+	[Fact]
+	public void DebugPanelSetsTurnsSpendsALifeAndBoostersAndFailsOrCompletesTheLevel()
+	{
+		using (var game = new GameRun(firstLaunch: true))
+		{
+			game.RunToScene("GameLevel");
+			DebugPanel panel = OpenDebugPanel(game);
+			Inventory inventory = Inventory.Instance;
+			inventory.AddBoosters(PuzzleData.BoosterId.Prismatic, 2);
+			int lives = inventory.LivesCount;
+			Press(panel, "Cheats/ButtonSetTurnsLeftToOne");
+			Press(panel, "Cheats/ButtonSpendLife");
+			Press(panel, "Cheats/ButtonSpendAllBoosters");
+			Assert.Equal(1, LevelManager.Instance.TurnsLeft);
+			Assert.Equal(lives - 1, inventory.LivesCount);
+			Assert.Equal(0, inventory.GetBoostersCount(PuzzleData.BoosterId.Prismatic));
+
+			var failed = PopupManager.Instance.GetPopup<PopupLevelFailed>();
+			Press(panel, "Cheats/ButtonFailLevel");
+			game.RunUntil(failed.IsOpened, 5f);
+			Assert.Contains("[analytics] level_failed level_data_name=Level1", game.Output);
+			failed.OnRestart();
+			game.Run(3f);
+			Press(panel, "Cheats/ButtonTwoStarLevel");
+			game.RunUntil(() => GameProgress.Instance.GetLevelStars("Level1") == 2, 10f);
+			Assert.Contains("[analytics] level_complete level_data_name=Level1", game.Output);
+		}
+	}
+
+	[Fact]
+	public void DebugPanelServerButtonsSetCoinsRedeemTheWalletSpinSendAHeartAndResetThePlayer_ThroughTheGameServerStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			game.RunUntil(() => GameClient.Instance.IsLoggedIn);
+			DebugPanel panel = OpenDebugPanel(game);
+			var output = (UnityEngine.UI.Text)Scene.Get(panel, "m_serverOutput");
+			panel.transform.Find("Tabs/Server/ServerGiveCoinsAmount").GetComponent<UnityEngine.UI.InputField>().text = "321";
+			Press(panel, "Server/ButtonServerGiveCoins");
+			game.RunUntil(() => Inventory.Instance.HardCoinsCount == 321, 5f);
+			Press(panel, "Cheats/ButtonSpendAllCoins");
+			game.RunUntil(() => Inventory.Instance.HardCoinsCount == 0, 5f);
+			Press(panel, "Server/ButtonServerSpinDailyReward");
+			game.RunUntil(() => output.text.Contains("\"winType\":\"COINS\"") && Inventory.Instance.HardCoinsCount > 0, 5f);
+			int coins = Inventory.Instance.HardCoinsCount;
+			Ralriro.Payment.StandInPayNextPurchase();
+			Hatch.ServicePayment.PurchaseProduct(Hatch.ServicePayment.GetCatalog().First(p => p.GetId() == "coinsbundle1_99"), info => { }, (status, info) => { });
+			game.Run(0.1f);
+			Press(panel, "Server/ButtonServerLogWallet");
+			Press(panel, "Server/ButtonServerCheckWallet");
+			game.RunUntil(() => Inventory.Instance.HardCoinsCount == coins + 200, 5f);
+			Press(panel, "Cheats/ButtonSendGift");
+			game.RunUntil(() => output.text.Contains("\"receiverId\":\"2000\",\"idType\":\"FACEBOOK\",\"messageType\":\"SEND_HEART\""), 5f);
+
+			var levels = new Dictionary<string, RequestStatusLevel.LevelProgressUpdate> { { "Level1", new RequestStatusLevel.LevelProgressUpdate { score = 900, stars = 1 } } };
+			bool submitted = false;
+			GameClient.Instance.SubmitLevelProgress(1, null, levels, (err, data) => submitted = true);
+			game.RunUntil(() => submitted, 5f);
+			Press(panel, "Server/ButtonServerResetLevelProgress");
+			game.RunUntil(() => game.Output.Contains("GET /internal/player/delete/progress -> 200"), 5f);
+			Press(panel, "Server/ButtonServerGetStatus");
+			game.RunUntil(() => output.text.Contains("\"progress\":{},\"lastLevelIndex\":0"), 5f);
+			Press(panel, "Cheats/ButtonResetServerData");
+			game.RunUntil(() => Inventory.Instance.HardCoinsCount == GameConfig.Instance.InitialHardCoinsCount, 5f);
+			Assert.Contains("[server] GET /internal/player/delete/all -> 200", game.Output);
+
+			// Fail-buy: the game takes the server's answer for a timeout and keeps the buy pending.
+			panel.transform.Find("Tabs/Server/ToggleServerSetFailBuyItem").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+			GameRequestError? result = null;
+			GameClient.Instance.BuyItem("GoldenHammer", 0, (err, id) => result = err);
+			game.RunUntil(() => result.HasValue, 10f);
+			Assert.Equal(GameRequestError.TimeoutError, result.Value);
+			Assert.NotNull(GameProgress.Instance.GetBuyItemInProgress("GoldenHammer"));
+		}
+	}
+
+	[Fact]
+	public void DebugPanelSwitchesToTheDummyNetworkAndTheNetworkPanelConnectsListsFriendsAndScores()
+	{
+		using (GameRun game = OnMap())
+		{
+			DebugPanel debug = OpenDebugPanel(game);
+			Press(debug, "Cheats/ButtonIsDummyConnected");
+			Press(debug, "Cheats/ButtonCurrentNetwork");
+			Press(debug, "Cheats/ButtonCurrentNetwork");
+			Assert.Equal("Network : Dummy", debug.transform.Find("Tabs/Cheats/ButtonCurrentNetwork/Text").GetComponent<UnityEngine.UI.Text>().text);
+			PopupManager.Instance.ToggleDebugNetworkPanel();
+			DebugNetworkPanel panel = UnityEngine.Object.FindObjectOfType<DebugNetworkPanel>();
+			game.Run(0.1f);
+			var status = (UnityEngine.UI.Text)Scene.Get(panel, "m_connectionStatus");
+			var list = (UnityEngine.UI.Text)Scene.Get(panel, "m_friendsList");
+			Press(panel, "Cheats/ButtonConnectToNetwork");
+			game.RunUntil(() => status.text == "DebugPanel :: OnSocialNetworkConnected :: Success " && list.text.Contains("\n Lionel Messi"), 3f);
+
+			Typed(panel, "m_levelToSubmit", "Level1");
+			Typed(panel, "m_scoreToSubmit", "1234");
+			Press(panel, "Cheats/ButtonSubmitScore");
+			game.Run(0.1f);
+			Press(panel, "Cheats/ButtonFetchScores");
+			game.RunUntil(() => list.text.Contains(" 1234"), 5f);
+			Press(panel, "Cheats/ButtonDisconnect");
+			Assert.Equal(SocialEnums.NetworkStatus.Disconnected, SocialFriends.Instance.CurrentSocialNetworkStatus);
+		}
+	}
 }
