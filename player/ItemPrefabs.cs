@@ -218,6 +218,8 @@ public static class ItemPrefabs
 		Scene.Set(item, "m_isBooster", typeof(T) == typeof(PrismaticItem));
 		item.gameObject.AddComponent<Animator>();
 		item.gameObject.AddComponent<ItemStateParams>();
+		// What the level's debug right-click finds under the pointer.
+		item.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(1.2f, 1.2f);
 		string[] parts = item is SimpleItem ? new[] { "Back", "Symbol", "SymbolGlow", "SymbolMask", "StrokeBack", "StrokeSymbol" } : new[] { "Back", "StrokeBack" };
 		foreach (string part in parts)
 		{

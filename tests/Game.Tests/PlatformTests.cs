@@ -324,11 +324,9 @@ public class PlatformTests
 		}
 	}
 
-	static UnityEngine.UI.InputField Typed(Component panel, string field, string text)
+	static void Typed(Component panel, string field, string text)
 	{
-		var input = (UnityEngine.UI.InputField)Scene.Get(panel, field);
-		input.text = text;
-		return input;
+		((UnityEngine.UI.InputField)Scene.Get(panel, field)).text = text;
 	}
 
 	[Fact]
@@ -462,6 +460,40 @@ public class PlatformTests
 			game.RunUntil(() => list.text.Contains(" 1234"), 5f);
 			Press(panel, "Cheats/ButtonDisconnect");
 			Assert.Equal(SocialEnums.NetworkStatus.Disconnected, SocialFriends.Instance.CurrentSocialNetworkStatus);
+		}
+	}
+
+	[Fact]
+	public void HiddenKeysRefillLivesScrollTheMapAndRightClickDestroysAnItem()
+	{
+		using (GameRun game = OnMap())
+		{
+			Inventory.Instance.SpendLives(2);
+			Tap(game, KeyCode.Q);
+			Assert.Equal(GameConfig.Instance.MaxLivesCount, Inventory.Instance.LivesCount);
+
+			MapScroller scroller = UnityEngine.Object.FindObjectOfType<MapScroller>();
+			int start = scroller.TargetPointIndex;
+			Input.SetKey(KeyCode.Z, true);
+			game.Run(0.1f);
+			Input.SetKey(KeyCode.Z, false);
+			game.Run(0.05f);
+			int back = scroller.TargetPointIndex;
+			Input.SetKey(KeyCode.A, true);
+			game.Run(0.1f);
+			Input.SetKey(KeyCode.A, false);
+			game.Run(0.05f);
+			Assert.True(back < start && scroller.TargetPointIndex > back);
+
+			GameManager.Instance.StartLevel(0);
+			game.RunToScene("GameLevel");
+			game.RunUntil(() => LevelManager.Instance.CurrentStateName == "PlayerMove", 10f);
+			LinkableItem item = LevelManager.Instance.Grid.GetComponentsInChildren<LinkableItem>().First();
+			Input.SetMousePosition(LevelCameras.MainCamera.WorldToScreenPoint(item.transform.position));
+			Input.SetMouseButton(1, true);
+			game.Run(0.05f);
+			Input.SetMouseButton(1, false);
+			game.RunUntil(() => item == null, 3f);
 		}
 	}
 }
