@@ -13,7 +13,7 @@ namespace UnityEngine
 
 	public class AndroidJavaObject : IDisposable
 	{
-		/// <summary>The static calls made on Java classes, e.g. "com.flurry.android.FlurryAgent.logEvent(level_started, java.util.HashMap)"; cleared by Engine.Reset.</summary>
+		/// <summary>The last 1000 static calls made on Java classes, e.g. "com.flurry.android.FlurryAgent.logEvent(level_started, java.util.HashMap)"; cleared by Engine.Reset.</summary>
 		public static readonly List<string> StandInStaticCalls = new List<string>();
 
 		readonly string m_className;
@@ -43,6 +43,7 @@ namespace UnityEngine
 		void Record(string methodName, object[] args)
 		{
 			StandInStaticCalls.Add(m_className + "." + methodName + "(" + string.Join(", ", args) + ")");
+			if (StandInStaticCalls.Count > 1000) StandInStaticCalls.RemoveAt(0);
 		}
 
 		/// <summary>default(T), except that a Java object answer is a dummy object, so chained calls don't fail.</summary>

@@ -114,7 +114,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void EveryAnalyticsEventReachesTheSdkLogAndFlurrysAndroidCall()
+	public void EveryAnalyticsEventReachesTheSdkLogAndFlurry_ThroughTheAndroidStandIn()
 	{
 		using (var game = new GameRun(firstLaunch: true))
 		{
@@ -435,7 +435,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void DebugPanelSwitchesToTheDummyNetworkAndTheNetworkPanelConnectsListsFriendsAndScores()
+	public void DebugPanelSwitchesToTheDummyNetworkAndTheNetworkPanelConnectsListsFriendsAndScores_ThroughTheSdkLeaderboardStandIn()
 	{
 		using (GameRun game = OnMap())
 		{
