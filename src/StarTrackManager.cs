@@ -481,9 +481,6 @@ public class StarTrackManager : SingletonMonoBehaviour<StarTrackManager, Singlet
 		
 		EventManager.Disconnect<RanksLeaderboardFetched>(OnRanksLeaderboardFetched);
 		EventManager.Disconnect(Events.StarTrackRankRewardPopupClosed, OnRankRewardPopupClosed);
-		EventManager.Disconnect(Events.StarTrackFirstRankTutorialClosed, OnFirstRankTutorialClosed);
-		EventManager.Disconnect<SocialNetworkDisconnected>(OnSocialNetworkDisconnected);
-		EventManager.Disconnect(Events.StarTrackUpdateStarCounter, OnUpdateStarCounter);
 	}
 	
 	/// <summary>

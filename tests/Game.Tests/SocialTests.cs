@@ -170,10 +170,10 @@ public class SocialTests
 	{
 		using (GameRun game = OnMap())
 		{
-			Cheat("ToggleNetwork");
-			Cheat("ToggleNetwork");
+			Cheat("CurrentNetwork");
+			Cheat("CurrentNetwork");
 			Assert.Equal(SocialEnums.Network.Dummy, SocialFriends.Instance.CurrentSocialNetwork);
-			Cheat("ToggleIsDummyConnected");
+			Cheat("IsDummyConnected");
 			game.RunUntil(() => Status == SocialEnums.NetworkStatus.Connected, 2f);
 			Assert.Equal(6, SocialFriends.Instance.AllFriends.Count);
 			Assert.Equal("Test Player", SocialFriends.Instance.CurrentUser().Name);
@@ -188,7 +188,7 @@ public class SocialTests
 			game.RunUntil(() => Shown(Popup<PopupLeaderboard>(), "m_panelInviteFriends"), 2f);
 			Assert.True(Shown(Popup<PopupLeaderboard>(), "m_shakira"));
 
-			Cheat("ToggleIsDummyConnected");
+			Cheat("IsDummyConnected");
 			Assert.Equal(SocialEnums.NetworkStatus.Disconnected, Status);
 			Assert.Empty(SocialFriends.Instance.AllFriends);
 		}
