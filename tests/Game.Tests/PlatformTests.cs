@@ -55,7 +55,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void TwitterAsksACoppaPlayersAgeThroughTheSdkDialogStandInAndStaysOffWithoutTheBuildFlag()
+	public void TwitterAsksACoppaPlayersAgeThroughTheSdkDialogStandInThenOpensTheTimelineThroughTheAndroidStandIn()
 	{
 		using (var game = new GameRun())
 		{
@@ -74,13 +74,14 @@ public class PlatformTests
 			game.Run(0.5f);
 			Assert.Equal(1, GameProgress.Instance.IsAdultUser());
 
-			// The remote config enables Twitter, but this build's gameConfig.json has no "twitter" flag.
-			Assert.True(((GameConfig.ConfigData)Scene.Get(GameConfig.Instance, "m_data")).twitterEnabled);
-			Assert.False(GameConfig.Instance.IsTwitterEnabled);
-			hud.ConnectToTwitter();
-			game.Run(2f);
-			Assert.DoesNotContain(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.(Initialize|Login|GuestLogin|ShowTimeline)\("));
-			Assert.All(hud.GetComponentsInChildren<TwitterButton>(), b => Assert.False(b.GetComponent<UnityEngine.UI.Button>().interactable));
+			// With the build and the config enabling it, the guest login and, past the age gate, the
+			// timeline go to the device's Twitter kit (the Android stand-in: nothing answers).
+			Assert.True(GameConfig.Instance.IsTwitterEnabled);
+			Assert.Contains(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.Initialize\("));
+			Assert.Contains(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.GuestLogin\("));
+			hud.OpenTwitter();
+			game.Run(0.5f);
+			Assert.Contains(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.ShowTimeline\(#puzzle"));
 		}
 	}
 
