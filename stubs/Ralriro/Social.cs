@@ -171,7 +171,7 @@ namespace Ralriro
 			});
 		}
 
-		/// <summary>The player's best (if submitted) and the linked friends' scores, highest first.</summary>
+		/// <summary>The best scores submitted by the player and the linked friends, highest first.</summary>
 		public void FetchScores(string board, FetchSuccessCallback success, ErrorCallback error)
 		{
 			SdkQueue.Post(() =>
@@ -190,20 +190,14 @@ namespace Ralriro
 				foreach (User friend in m_identity.Friends())
 				{
 					string id = friend.GetAccountId();
-					if (!s_best.TryGetValue(board + "\n" + id, out best)) best = FriendScore(id, board);
-					scores.Add(new LeaderboardEntry { AccountId = id, Name = friend.GetName(User.Type.TypeSocial), Score = best });
+					if (s_best.TryGetValue(board + "\n" + id, out best))
+					{
+						scores.Add(new LeaderboardEntry { AccountId = id, Name = friend.GetName(User.Type.TypeSocial), Score = best });
+					}
 				}
 				scores.Sort((a, b) => b.Score.CompareTo(a.Score));
 				success(board, scores);
 			});
-		}
-
-		/// <summary>0..99 from a stable (FNV-1a) hash of the account id and the board's name.</summary>
-		static int FriendScore(string accountId, string board)
-		{
-			uint hash = 2166136261;
-			foreach (char c in accountId + "/" + board) hash = (hash ^ c) * 16777619;
-			return (int)(hash % 100);
 		}
 	}
 }

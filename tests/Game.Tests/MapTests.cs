@@ -278,6 +278,7 @@ public class MapTests
 	{
 		using (GameRun game = OnMap())
 		{
+			Ralriro.ServiceLeaderboard.StandInSubmitScore(Ralriro.StandInAccounts.Friends[1].AccountId, LeaderboardManager.STARS_LEADERBOARD_NAME, 2);
 			Popup<PopupSettings>().ConnectToFacebook();
 			game.RunUntil(() => SocialFriends.Instance.AllFriends.Count > 0, 5f);
 			StarTrackManager.Instance.FetchRankLeaderboardData();

@@ -70,9 +70,11 @@ public class SocialTests
 		AsFriend(friend, "/message/send", "{\"userId\":[\"" + to + "\"],\"idType\":\"FACEBOOK\",\"messageType\":\"" + type + "\",\"amount\":\"1\",\"levelDataName\":\"" + level + "\"}");
 	}
 
+	/// <summary>The friend's game finishes the level: its progress on the server, its score on the level's board.</summary>
 	static void FriendScores(Ralriro.StandInAccounts.Account friend, string level, int score)
 	{
 		AsFriend(friend, "/status/level", "{\"lastLevelIndex\":1,\"progress\":{\"" + level + "\":{\"score\":" + score + ",\"stars\":1}}}");
+		Ralriro.ServiceLeaderboard.StandInSubmitScore(friend.AccountId, level, score);
 	}
 
 	/// <summary>The player's account id, which the SDK stand-in also gives as its Facebook id.</summary>
@@ -311,6 +313,8 @@ public class SocialTests
 		using (GameRun game = OnMap())
 		{
 			Ralriro.StandInAccounts.Account[] friends = Ralriro.StandInAccounts.Friends;
+			FriendScores(friends[0], "Level1", 20000);
+			FriendScores(friends[1], "Level1", 25000);
 			PlayBragFrom(game, friends[2], 30000);
 			int coins = Inventory.Instance.HardCoinsCount;
 
