@@ -4,9 +4,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The GameLevel scene: the LevelManager with its state and booster children and challenge
-/// components, the board (grid, turn queue above it, hatchery below, ghost row, banks), the
-/// starbar, effects and their pool, the cameras, and the HUD (booster and pause buttons, challenge
-/// counters, level-complete counter). The board is in the main camera's space with the grid's
+/// components, the board (grid, turn queue above it on its chain, hatchery below, ghost row,
+/// banks), the starbar, effects and their pool, the cameras, and the HUD (booster and pause
+/// buttons, challenge counters, level-complete counter). The board is in the main camera's space with the grid's
 /// bottom-left corner at the origin; the HUD is in the HUD camera's space around (0, 100).
 /// </summary>
 public static class LevelScene
@@ -42,6 +42,7 @@ public static class LevelScene
 			Scene.Set(q, "m_dragItemDeco", ItemPrefabs.Prefab<Animator>("DragItemDeco").gameObject);
 		});
 		At(queue.transform, 6.1f, 11.2f);
+		queue.m_chainEffect = Chain(queue.transform, grid);
 		Hatchery hatchery = Scene.Make<Hatchery>("Hatchery", null, h => { h.m_grid = grid; h.m_itemPrefab = data.m_simpleItemPrefab; });
 		// Its up axis points down, so template row r lies r rows below the grid.
 		hatchery.transform.rotation = Quaternion.Euler(180f, 0f, 0f);
@@ -215,6 +216,63 @@ public static class LevelScene
 		{
 			Scene.Make<BotPlayer>("BotPlayer", null);
 		}
+	}
+
+	/// <summary>
+	/// The chain the queue's items hang on, under the queue so that its Reset clears them. Its slot
+	/// markers lie one unit above the queue's places (the second two units left of the first, the
+	/// rest one unit apart), one more than the longest queue with its extra item; each slot has a
+	/// pivot with its link. The link's break runs straight to its end state.
+	/// </summary>
+	static ChainIngameManager Chain(Transform queue, LevelGrid grid)
+	{
+		Animator.SetTransition("break", "BreakFinished");
+		Animator.SetTransition("begin", "Begin");
+		GameObject go = Scene.Node("ChainIngameManager", queue);
+		ChainUV main = ChainPart("ChainMainPart", go.transform, new Vector3(-3f, 1f, 0f));
+		ChainUV small = ChainPart("ChainSmallPart", go.transform, new Vector3(-3.05f, 0.88f, 0f));
+		ChainIngame chain = Scene.Make<ChainIngame>("ChainIngame", go.transform, c =>
+		{
+			Transform[] slots = new Transform[6];
+			ChainIngameFollower[] pivots = new ChainIngameFollower[slots.Length];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				Vector3 at = new Vector3(i == 0 ? 0f : -1f - i, 1f, 0f);
+				slots[i] = Scene.Make<ChainIngameRef>("Slot" + i, c.transform, r => r.gameObject.AddComponent<SpriteRenderer>().sprite = Scene.BlankSprite).transform;
+				slots[i].localPosition = at;
+				pivots[i] = Scene.Make<ChainIngameFollower>("Pivot" + i, c.transform);
+				pivots[i].transform.localPosition = at;
+				Scene.Make<ChainIngameLink>("Link", pivots[i].transform, l =>
+				{
+					l.gameObject.AddComponent<SpriteRenderer>().sprite = Scene.BlankSprite;
+					Scene.Set(l, "anim", l.gameObject.AddComponent<Animator>());
+				}).transform.localPosition = new Vector3(0f, -0.5f, 0f);
+			}
+			Scene.Set(c, "m_slots", slots);
+			Scene.Set(c, "m_pivots", pivots);
+			Scene.Set(c, "m_chainUVs", new[] { main, small });
+		});
+		return Scene.Add<ChainIngameManager>(go, m =>
+		{
+			Scene.Set(m, "m_chain", chain);
+			Scene.Set(m, "m_levelGrid", grid);
+			Scene.Set(m, "m_chainMainPart", main.transform);
+			Scene.Set(m, "m_chainSmallPart", small.transform);
+		});
+	}
+
+	/// <summary>A drawn piece of the chain whose texture scrolls while the chain moves.</summary>
+	static ChainUV ChainPart(string name, Transform parent, Vector3 at)
+	{
+		ChainUV part = Scene.Make<ChainUV>(name, parent, u =>
+		{
+			SpriteRenderer r = u.gameObject.AddComponent<SpriteRenderer>();
+			r.sprite = Scene.BlankSprite;
+			r.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+			Scene.Set(u, "m_animSpeed", 1f);
+		});
+		part.transform.localPosition = at;
+		return part;
 	}
 
 	static Transform At(Transform t, float x, float y)

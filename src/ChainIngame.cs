@@ -234,6 +234,17 @@ public class ChainIngame : MonoBehaviour {
 
     void Shift(int step)
     {
+        // TurnQueue takes the centre item even while the manager's lock keeps it from RemoveItem;
+        // a pivot whose item hangs elsewhere now lets it go as the chain moves on.
+        for (int i = 0; i < m_pivots.Length; i++)
+        {
+            GameObject item = m_pivots[i].GetItem();
+            if (item != null && item.transform.parent != m_pivots[i].transform)
+            {
+                m_pivots[i].SetItem(null);
+                m_pivots[i].BreakLink();
+            }
+        }
         m_offset += step;
         // The pivot that wraps from one end to the other jumps there instead of crossing the chain.
         ApplyTargets(step > 0 ? m_slots.Length - 1 : 0);

@@ -585,4 +585,41 @@ public class LevelPlayTests
 			Assert.Contains("level_starts_count=2", game.Output);
 		}
 	}
+	[Fact]
+	public void TheQueuesItemsHangOnTheChainWhichTakesBackAReturnedItemAndBringsTheNextToItsCentreAfterEachDrop()
+	{
+		// Level 5's diamonds tutorial lets the first item go only into column 2.
+		using (GameRun game = Play(5))
+		{
+			ChainIngameManager chain = Level.TurnQueue.m_chainEffect;
+			List<GameObject> queued = new List<GameObject>(Level.TurnQueue.Items);
+			Func<GameObject, ChainIngameFollower> pivot = item => item.transform.parent.GetComponent<ChainIngameFollower>();
+			Assert.All(queued, item => Assert.Same(item, pivot(item).GetItem()));
+			ChainIngameFollower centre = pivot(queued[0]);
+			Assert.True(centre.IsInChainCenter());
+			game.Run(1f);
+
+			// Taken at (2,0) and let go over (4,0), it goes back onto the centre pivot.
+			Input.SetMousePosition(LevelCameras.MainCamera.WorldToScreenPoint(Level.Grid.GetCellCenter(2, 0)));
+			Input.SetMouseButton(0, true);
+			game.Run(0.3f);
+			Assert.Null(centre.GetItem());
+			Input.SetMousePosition(LevelCameras.MainCamera.WorldToScreenPoint(Level.Grid.GetCellCenter(4, 0)));
+			game.Run(0.3f);
+			Input.SetMouseButton(0, false);
+			game.RunUntil(() => centre.GetItem() == queued[0], 2f);
+			Assert.Same(centre.transform, queued[0].transform.parent);
+			Assert.False((bool)Scene.Get(chain, "m_objectRemoved"));
+
+			// Dropped into column 2, then into column 4 before the chain stands: it moves on twice and lets both go.
+			Vector3 middle = centre.transform.position;
+			Tap(game, 2, 0);
+			Drop(game, 4);
+			game.RunUntil(() => !(bool)Scene.Get(chain, "m_objectRemoved"), 2f);
+			Assert.Equal(new[] { 2, 4 }, queued.Take(2).Select(item => item.GetComponent<BaseItem>().Cell.Column));
+			Assert.Equal(new[] { queued[2] }, Level.TurnQueue.GetComponentsInChildren<ChainIngameFollower>().Select(p => p.GetItem()).Where(item => item != null));
+			Assert.True(pivot(queued[2]).IsInChainCenter());
+			Assert.True(Vector3.Distance(middle, pivot(queued[2]).transform.position) < 0.01f);
+		}
+	}
 }
