@@ -96,7 +96,6 @@ public sealed class GameRun : IDisposable
 	public void Dispose()
 	{
 		Engine.Reset(Data);
-		Directory.CreateDirectory("/tmp/testlogs"); File.WriteAllText("/tmp/testlogs/" + Guid.NewGuid().ToString("N") + ".log", Output);
 		Console.SetOut(m_console);
 		Directory.Delete(Data, true);
 	}
