@@ -29,7 +29,8 @@ public static class FirstScene
 		});
 		Manager<GameClient>();
 		Manager<Localizer>();
-		Manager<GameProgress>();
+		// The dialogs that wait for later levels come within this game's eight levels.
+		Manager<GameProgress>(p => Scene.Set(p, "m_appRaterFirstLevel", 7));
 		Manager<Inventory>();
 		PuzzleData puzzleData = Manager<PuzzleData>(ItemPrefabs.FillPuzzleData);
 		SpawnSystem(puzzleData);
@@ -54,7 +55,11 @@ public static class FirstScene
 		Manager<NotificationManager>();
 		Manager<TwitterManager>();
 		Manager<FlurryManager>();
-		Manager<GiftCodeHandler>(g => Scene.Set(g, "m_legalText", "One code per player. Redeemable on Google Play."));
+		Manager<GiftCodeHandler>(g =>
+		{
+			Scene.Set(g, "m_legalText", "One code per player. Redeemable on Google Play.");
+			Scene.Set(g, "m_firstLevel", 6);
+		});
 
 		GameManager gameManager = Manager<GameManager>(g => g.m_levels = LevelAssets.Levels());
 		gameManager.gameObject.AddComponent<MusicDownloader>();

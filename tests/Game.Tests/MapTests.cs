@@ -251,6 +251,26 @@ public class MapTests
 	}
 
 	[Fact]
+	public void LaterLevelsBringTheAlbumGiveawayAndThenTheAppRater()
+	{
+		using (var game = new GameRun())
+		{
+			GameProgress.Instance.SetLastLevelIndex(5);
+			GameProgress.Instance.PostponeFacebookPromoDialog();
+			game.RunToScene("MapMeadow");
+			Complete(game, 5, 1);
+			var album = Popup<PopupAlbumGiveaway>();
+			game.RunUntil(album.IsOpened, 10f);
+			Assert.False(Popup<PopupAppRator>().IsOpened());
+			album.CloseAndPostpone();
+
+			Complete(game, 6, 1);
+			game.RunUntil(Popup<PopupAppRator>().IsOpened, 10f);
+			Assert.False(album.IsOpened());
+		}
+	}
+
+	[Fact]
 	public void ThreeStarsReachTheFirstRankWhoseRewardGivesItsBoostersOnClaim()
 	{
 		using (GameRun game = OnMap())
