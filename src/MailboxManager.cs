@@ -9,19 +9,9 @@ using System.Collections.Generic;
 /// </summary>
 public class MailboxManager : SingletonMonoBehaviour<MailboxManager, SingletonPolicyDontDestroy>
 {
-	/// <summary>A message as the server sends it (srv.Message).</summary>
-	public class MailboxMessage
+	/// <summary>A message as the server sends it; level is the level data name a brag is about.</summary>
+	public class MailboxMessage : srv.Message
 	{
-		public long messageId;
-		public string senderId;
-		public string receiverId;
-		public string idType;
-		public string messageType;
-		public int amount;
-		/// <summary>The level data name a brag is about.</summary>
-		public string level;
-		public int score;
-		public DateTime lastUpdateDate;
 	}
 
 	static readonly string[] s_dummyMessageTypes = { "SEND_HEART", "REQUEST_HEART", "LEVEL_BRAGGING" };
