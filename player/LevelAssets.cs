@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>
 /// The level assets GameManager lists: one LevelData prefab per file in Levels/ (tagged "LevelData",
@@ -45,7 +47,7 @@ public static class LevelAssets
 	}
 
 	/// <summary>
-	/// The tutorial for a booster (its dialog waits for the booster's button), or with Unknown the
+	/// The tutorial for a booster (its dialog holds the button that hands the booster out), or with Unknown the
 	/// diamonds tutorial (an info dialog and a cell to drop into). One prefab each, shared by the
 	/// level list and PuzzleData.m_tutorialDiamondsPrefab.
 	/// </summary>
@@ -76,6 +78,7 @@ public static class LevelAssets
 		else
 		{
 			Scene.Set(tutorial, "m_boosterDialog", dialog);
+			Popups.NewButton("Use" + boosterId, dialog, (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), tutorial, "OnClick" + boosterId + "Button"));
 		}
 		s_tutorials[boosterId] = prefab;
 		return prefab;

@@ -82,6 +82,11 @@ public static class Popups
 				Online(p);
 				// The feedback text starts empty, so Send starts off until OnInputValueChanged.
 				Scene.Set(p, "m_buttonSend", Ui<Button>("ButtonSend", p.transform, b => b.interactable = false));
+				InputField input = Ui<InputField>("InputFeedback", p.transform);
+				input.textComponent = Ui<Text>("TextFeedback", input.transform);
+				Scene.Set(p, "m_textFeedback", input.textComponent);
+				MethodInfo relay = typeof(Popups).GetMethod("InputChanged", BindingFlags.NonPublic | BindingFlags.Static);
+				input.onValueChange.AddListener((UnityAction<string>)Delegate.CreateDelegate(typeof(UnityAction<string>), p, relay));
 			}),
 			Popup<PopupFirstRankTutorial>("Close"),
 			Popup<PopupGamerServices>("OnAchievements OnLeaderboards Close"),
@@ -424,10 +429,11 @@ public static class Popups
 		return text;
 	}
 
-	// Toggles call a handler with no argument, as a persistent call of the toggle's event would;
+	// Toggles and input fields call a handler with no argument, as a persistent call of their event would;
 	// the delegate is closed over the target, so a copy of the prefab calls its own target.
 	static void ToggleChanged(HeartRequestItem item, bool on) { item.OnToggleChanged(); }
 	static void Flip(Toggle toggle) { toggle.isOn = !toggle.isOn; }
+	static void InputChanged(PopupFeedback popup, string text) { popup.OnInputValueChanged(); }
 
 	static void OnToggle<T>(Toggle toggle, T target)
 	{
@@ -458,7 +464,7 @@ public static class Popups
 		}
 	}
 
-	static Button NewButton(string name, Transform parent, UnityAction call)
+	public static Button NewButton(string name, Transform parent, UnityAction call)
 	{
 		Button button = Ui("Button" + name, parent, typeof(Image)).AddComponent<Button>();
 		button.onClick.AddListener(call);

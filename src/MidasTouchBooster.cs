@@ -117,8 +117,27 @@ public class MidasTouchBooster : BoosterBase
 		}
 	}
 
+	/// <summary>
+	/// The column of the cell the player taps, as GoldenHammerBooster takes its cell; a tap outside
+	/// the grid or on a full column picks none.
+	/// </summary>
+	private bool PickColumn()
+	{
+		Vector3 pos = LevelCameras.MainCamera.ScreenToWorldPoint(Input.mousePosition);
+		int column = (int)(pos.x / m_grid.CellSize);
+		if (Input.GetMouseButtonUp(0) && m_grid.GetBounds().Contains(pos) && !IsColumnFull(column)) {
+			SetCurrentColumn(column);
+			return true;
+		}
+		return false;
+	}
+
 	private IEnumerator Complete()
 	{
+		while (!PickColumn()) {
+			yield return null;
+		}
+
 		LevelGrid grid = LevelManager.Instance.Grid;
 		// Walks top to bottom, 0.1 s per row, so an eight-row column takes 0.8 s before waiting
 		// for idle.

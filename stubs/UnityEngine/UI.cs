@@ -134,9 +134,32 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		[SerializeField] string m_Text = "";
+		public class OnChangeEvent : UnityEvent<string> { }
 
-		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+		[SerializeField] string m_Text = "";
+		[SerializeField] Text m_TextComponent;
+		[SerializeField] OnChangeEvent m_OnValueChange = new OnChangeEvent();
+
+		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
+		public OnChangeEvent onValueChange { get { return m_OnValueChange; } set { m_OnValueChange = value; } }
+
+		/// <summary>A new text shows in the text component and raises onValueChange, as typing does.</summary>
+		public string text
+		{
+			get { return m_Text; }
+			set
+			{
+				if (m_Text != (value ?? ""))
+				{
+					m_Text = value ?? "";
+					if (m_TextComponent != null)
+					{
+						m_TextComponent.text = m_Text;
+					}
+					m_OnValueChange.Invoke(m_Text);
+				}
+			}
+		}
 	}
 
 	[RequireComponent(typeof(RectTransform))]

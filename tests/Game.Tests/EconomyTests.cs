@@ -376,16 +376,14 @@ public class EconomyTests
 			Opened<PopupAppRator>(game).OnNotFun();
 			PopupFeedback feedback = Opened<PopupFeedback>(game);
 			Button send = (Button)Scene.Get(feedback, "m_buttonSend");
-			Text text = (Text)Scene.Get(feedback, "m_textFeedback");
+			InputField input = feedback.GetComponentInChildren<InputField>();
 			Assert.False(send.interactable);
-			text.text = "More levels, please";
-			feedback.OnInputValueChanged();
+			input.text = "More levels, please";
 			Assert.True(send.interactable);
-			text.text = "";
-			feedback.OnInputValueChanged();
+			input.text = "";
 			Assert.False(send.interactable);
-			text.text = "More levels, please";
-			feedback.OnInputValueChanged();
+			input.text = "More levels, please";
+			Assert.Equal("More levels, please", ((Text)Scene.Get(feedback, "m_textFeedback")).text);
 			send.onClick.Invoke();
 			game.RunUntil(() => game.Output.Contains("POST /support -> 200"), 5f);
 

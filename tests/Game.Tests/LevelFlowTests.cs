@@ -346,7 +346,7 @@ public class LevelFlowTests
 			Drop(game, 0);
 			Assert.Equal(0, LevelManager.Instance.MoveIndex);
 
-			tutorial.OnClickPrismaticButton();
+			dialog.GetComponentInChildren<Button>().onClick.Invoke();
 			game.RunUntil(() => tutorial == null, 3f);
 			Assert.Equal(GameConfig.Instance.TutorialBoostersCount, Inventory.Instance.GetCountOfPrismatics());
 			Assert.Equal(LevelManager.Instance.TurnQueue.QueueLength + 1, LevelManager.Instance.TurnQueue.Items.Count);
@@ -377,7 +377,7 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void PrismaticJoinsTheQueueAndMidasTouchTurnsAColumnToScoreEachFromStock_ThroughTheServerStandIn()
+	public void PrismaticJoinsTheQueueAndMidasTouchTurnsThePickedColumnToScoreEachFromStock_ThroughTheServerStandIn()
 	{
 		using (GameRun game = InLevel(0, 3))
 		{
@@ -388,14 +388,17 @@ public class LevelFlowTests
 			Assert.True(LevelManager.Instance.TurnQueue.Items[0].GetComponent<PrismaticItem>() != null);
 
 			LevelGrid grid = LevelManager.Instance.Grid;
-			int items = grid.GetTopOpenRow(0);
+			int items = grid.GetTopOpenRow(2), others = grid.GetTopOpenRow(0);
 			int score = LevelManager.Instance.Score;
 			WaitMove(game);
 			TapBooster(game, PuzzleData.BoosterId.MidasTouch);
+			Assert.Equal("UseBooster", LevelManager.Instance.CurrentStateName);
+			Tap(LevelCameras.MainCamera, grid.GetCellCenter(2, 0));
 			WaitMove(game);
 			Assert.Equal(0, Inventory.Instance.GetBoostersCount(PuzzleData.BoosterId.MidasTouch));
 			Assert.Equal(score + items * LevelManager.Instance.GetGroupScore(2), LevelManager.Instance.Score);
-			Assert.Equal(0, grid.GetTopOpenRow(0));
+			Assert.Equal(0, grid.GetTopOpenRow(2));
+			Assert.Equal(others, grid.GetTopOpenRow(0));
 		}
 	}
 

@@ -59,12 +59,7 @@ public class LevelPlayTests
 			return;
 		}
 		game.RunUntil(() => (bool)Scene.Get(tutorial, "m_isBoosterDialogOpen"));
-		switch (tutorial.BoosterId)
-		{
-			case PuzzleData.BoosterId.Prismatic: tutorial.OnClickPrismaticButton(); break;
-			case PuzzleData.BoosterId.GoldenHammer: tutorial.OnClickGoldenHammerButton(); break;
-			default: tutorial.OnClickMidasTouchButton(); break;
-		}
+		((RectTransform)Scene.Get(tutorial, "m_boosterDialog")).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
 		game.Run(0.6f);
 		if (tutorial.BoosterId == PuzzleData.BoosterId.GoldenHammer)
 		{

@@ -153,6 +153,18 @@ public class PlatformTests
 	}
 
 	[Fact]
+	public void PlayerStartsInTheSdkScreensSceneWhoseUserScreenLogsItsLogin()
+	{
+		using (var game = new GameRun())
+		{
+			Player.Start(game.Data, false, 0, Player.SdkScreensSceneName);
+			Assert.Equal(Player.SdkScreensSceneName, Application.loadedLevelName);
+			Assert.All(new[] { typeof(User), typeof(StorageTutorial), typeof(RewardTutorial), typeof(ShopTutorial), typeof(PaymentUI) }, t => Assert.NotNull(GameObject.FindObjectOfType(t)));
+			Click(game, "Login with Facebook", () => game.Output.Contains("[User] Facebook Login success"));
+		}
+	}
+
+	[Fact]
 	public void UserSampleScreenLogsInChecksTheAgeAndANicknameAndRegistersTheDevice_ThroughTheSdkStandIn()
 	{
 		using (GameRun game = OnMap())

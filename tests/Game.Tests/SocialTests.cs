@@ -283,6 +283,8 @@ public class SocialTests
 
 			hud.OpenInbox();
 			game.RunUntil(() => Popup<PopupMessages>().GetComponentsInChildren<MessageBragItem>().Length == 2 && Popup<PopupMessages>().IsOpened(), 5f);
+			Assert.Equal("sent you a heart!", ((Text)Scene.Get(Row<MessageItem>("SEND_HEART", friends[0].FacebookId), "m_text")).text);
+			Assert.Equal("asks you for a heart!", ((Text)Scene.Get(Row<MessageItem>("REQUEST_HEART", friends[1].FacebookId), "m_text")).text);
 			Click(Row<MessageItem>("SEND_HEART", friends[0].FacebookId), "m_buttonAccept");
 			game.RunUntil(() => Inventory.Instance.LivesCount == lives + 1, 5f);
 			Click(Row<MessageItem>("REQUEST_HEART", friends[1].FacebookId), "m_buttonAccept");
