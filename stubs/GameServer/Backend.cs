@@ -19,6 +19,7 @@ namespace GameServer
 		public ShopProduct[] shopProducts;
 		public IapProduct[] iapProducts;
 		public WheelReward[] dailyWheelRewards;
+		public Rank[] ranks;
 
 		public class IapProduct
 		{
@@ -44,6 +45,19 @@ namespace GameServer
 		{
 			public int min;
 			public int max;
+		}
+
+		public class Rank
+		{
+			public int stars;
+			public RankReward[] rewards;
+			public int coins;
+		}
+
+		public class RankReward
+		{
+			public string itemType;
+			public int count;
 		}
 	}
 
@@ -88,6 +102,9 @@ namespace GameServer
 		public string AccountId;
 		public int Coins;
 		public int LastLevelIndex;
+		/// <summary>How many of the config's ranks the player's stars have reached, and the extra lives they gave.</summary>
+		public int RanksReached;
+		public int ExtraLives;
 		public int Spins;
 		public long NextDailyMillis;
 		public readonly Dictionary<string, LevelRecord> Progress = new Dictionary<string, LevelRecord>();
@@ -214,7 +231,7 @@ namespace GameServer
 				["dailyReward"] = new JsonObject { ["nextTimeMillis"] = p.NextDailyMillis },
 				["flags"] = new JsonArray(p.Flags.Select(f => (JsonNode)f).ToArray()),
 				["reward"] = reward,
-				["extraLives"] = 0, // no endpoint grants extra lives
+				["extraLives"] = p.ExtraLives,
 				["supportId"] = "S" + Hash(p.AccountId).Substring(0, 8),
 			};
 		}
@@ -282,7 +299,21 @@ namespace GameServer
 					}
 				}
 			}
+			GrantRanks(p);
 			return Reply.Ok(Status(p, reward));
+		}
+
+		/// <summary>A rank's coins and extra lives, once, when the stars of all levels first reach the rank's stars.</summary>
+		static void GrantRanks(Player p)
+		{
+			ServerConfig.Rank[] ranks = Config.ranks ?? new ServerConfig.Rank[0];
+			int stars = p.Progress.Values.Sum(r => r.Stars);
+			for (; p.RanksReached < ranks.Length && stars >= ranks[p.RanksReached].stars; p.RanksReached++)
+			{
+				ServerConfig.Rank rank = ranks[p.RanksReached];
+				p.Coins += rank.coins;
+				p.ExtraLives += (rank.rewards ?? new ServerConfig.RankReward[0]).Where(r => r.itemType == "ExtraLife").Sum(r => r.count);
+			}
 		}
 
 		static Reply Buy(Player p, string itemProductId, JsonElement json)

@@ -422,7 +422,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void DecliningToRefillHeartsOffersNotificationsOnceTheyAreTurnedOn()
+	public void DecliningToRefillHeartsOffersNotificationsOnceWhoseOptInRegistersTheDeviceForPush()
 	{
 		using (GameRun game = OnMap())
 		{
@@ -445,6 +445,7 @@ public class EconomyTests
 				{
 					notifications.EnableNotifications();
 					game.RunUntil(() => !notifications.IsOpened(), 3f);
+					Assert.NotNull(Hatch.ServiceNotifications);
 				}
 			}
 			Assert.False(GameProgress.Instance.HasToShowNotificationDialog());

@@ -311,7 +311,7 @@ public class MapTests
 	}
 
 	[Fact]
-	public void ALaterRankOpensItsRewardWithoutTheTutorialAndClaimingHandsTheMapBack()
+	public void ALaterRankOpensItsRewardWithoutTheTutorialAndClaimingBringsItsCoinsAndExtraLifeFromTheServerStandIn()
 	{
 		using (var game = new GameRun())
 		{
@@ -319,7 +319,15 @@ public class MapTests
 			GameProgress.Instance.SetLevelStars("Level1", 3);
 			GameProgress.Instance.SetLevelStars("Level2", 3);
 			game.RunToScene("MapMeadow");
+			game.RunUntil(() => GameClient.Instance.IsLoggedIn);
+			// The first two levels' stars are on the game server too, as the game submitted them.
+			using (var http = new HttpClient())
+			{
+				string progress = "{\"lastLevelIndex\":3,\"progress\":{\"Level1\":{\"score\":1,\"stars\":3},\"Level2\":{\"score\":1,\"stars\":3}}}";
+				Assert.True(http.PostAsync(BuildConfig.GameServerUrl + "/status/level?token=" + GameClient.Instance.AccessToken, new StringContent(progress)).Result.IsSuccessStatusCode);
+			}
 			int hammers = Inventory.Instance.GetCountOfGoldenHammers();
+			int coins = Inventory.Instance.HardCoinsCount, lives = GameConfig.Instance.MaxLivesCount;
 			Complete(game, 2, 3);
 			var reward = Popup<PopupRankReward>();
 			game.RunUntil(reward.IsOpened, 10f);
@@ -328,6 +336,8 @@ public class MapTests
 			reward.ClaimReward();
 			Assert.Equal(hammers + 1, Inventory.Instance.GetCountOfGoldenHammers());
 			game.RunUntil(() => !reward.IsOpened() && MapManager.Instance.IsInputAllowed, 10f);
+			Assert.Equal(coins + 50, Inventory.Instance.HardCoinsCount);
+			Assert.Equal(lives + 1, GameConfig.Instance.MaxLivesCount);
 		}
 	}
 }

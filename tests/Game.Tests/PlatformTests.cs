@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using GooglePlayGames;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Platform services (Play Games, Twitter, music download, analytics), the SDK sample screens and the debug tools.</summary>
@@ -55,7 +56,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void TwitterAsksACoppaPlayersAgeThroughTheSdkDialogStandInThenOpensTheTimelineThroughTheAndroidStandIn()
+	public void TwitterAsksACoppaPlayersAgeThroughTheSdkDialogStandInThenLogsInAndOpensTheTimelineThroughTheAndroidStandIn()
 	{
 		using (var game = new GameRun())
 		{
@@ -74,12 +75,18 @@ public class PlatformTests
 			game.Run(0.5f);
 			Assert.Equal(1, GameProgress.Instance.IsAdultUser());
 
-			// With the build and the config enabling it, the guest login and, past the age gate, the
-			// timeline go to the device's Twitter kit (the Android stand-in: nothing answers).
+			// With the build and the config enabling it, the guest login at launch and, past the age
+			// gate, the user login and the timeline go to the device's Twitter kit (the Android stand-in).
 			Assert.True(GameConfig.Instance.IsTwitterEnabled);
 			Assert.Contains(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.Initialize\("));
-			Assert.Contains(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.GuestLogin\("));
-			hud.OpenTwitter();
+			Assert.True(TwitterManager.Instance.IsGuestLoggedIn);
+			Assert.False(TwitterManager.Instance.IsUserLoggedIn);
+			hud.ConnectToTwitter();
+			game.Run(1.5f);
+			Assert.True(TwitterManager.Instance.IsUserLoggedIn);
+			Button[] buttons = hud.GetComponentsInChildren<TwitterButton>().Select(b => b.GetComponent<Button>()).ToArray();
+			Assert.Equal(new[] { false, true }, buttons.Select(b => b.interactable));
+			buttons[1].onClick.Invoke();
 			game.Run(0.5f);
 			Assert.Contains(AndroidJavaObject.StandInStaticCalls, c => Regex.IsMatch(c, @"TwitterKitWrapper\.ShowTimeline\(#puzzle"));
 		}
