@@ -225,7 +225,7 @@ public class AdsManager : SingletonMonoBehaviour<AdsManager, SingletonPolicyDont
 					yield return null;
 				}
 			}
-			m_ads.SetStateChangedHandler(m_emptyStateChangedHandler);
+			m_ads.SetStateChangedHandler(OnAdsStateChanged);
 
             if (wasMusicOn)
             {

@@ -673,7 +673,7 @@ public class DebugPanel : MonoBehaviour
 
     public void Map()
     {
-        Application.LoadLevel("Map");
+        Application.LoadLevel(GameManager.Instance.MAP_SCENE_NAME);
     }
 
     public void SetTurnsLeftToOne()
@@ -689,6 +689,7 @@ public class DebugPanel : MonoBehaviour
 
     public void Spend1000Coins()
     {
+        GameClient.Instance.DebugPlayerSetCoins(Mathf.Max(0, Inventory.Instance.HardCoinsCount - 1000));
     }
 
     public void SpendAllCoins()

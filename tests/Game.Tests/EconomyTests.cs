@@ -297,7 +297,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void LeavingALevelShowsTheInterstitialAndThePauseShowsTheNews_ThroughTheAdsStandIn()
+	public void LeavingALevelShowsTheInterstitialAfterWhichVideosAreOfferedAndThePauseShowsTheNews_ThroughTheAdsStandIn()
 	{
 		using (var game = new GameRun(firstLaunch: true))
 		{
@@ -314,6 +314,11 @@ public class EconomyTests
 			game.RunToScene("MapMeadow");
 			int shown = game.Output.IndexOf("[ads] Show " + AdsManager.PlacementInterstitial);
 			Assert.InRange(shown, 0, game.Output.IndexOf("scene MapMeadow loaded"));
+
+			// The manager hears the ads again: a heart video made ready now is offered.
+			ServiceAds.StandInMakeReady(AdsManager.PlacementVideoHeart, Ads.RewardResult.RewardConfirmed);
+			game.Run(0.5f);
+			Assert.True(AdsManager.Instance.IsVideoRewardReady(AdsManager.PlacementVideoHeart));
 		}
 	}
 

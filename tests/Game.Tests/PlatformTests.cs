@@ -408,6 +408,26 @@ public class PlatformTests
 	}
 
 	[Fact]
+	public void DebugPanelSpends1000CoinsNotBelowZeroAndGoesToTheMap_ThroughTheGameServerStandIn()
+	{
+		using (var game = new GameRun(firstLaunch: true))
+		{
+			game.RunToScene("GameLevel");
+			game.RunUntil(() => GameClient.Instance.IsLoggedIn);
+			DebugPanel panel = OpenDebugPanel(game);
+			foreach (int[] coins in new[] { new[] { 1500, 500 }, new[] { 300, 0 } })
+			{
+				GameClient.Instance.DebugPlayerSetCoins(coins[0]);
+				game.RunUntil(() => Inventory.Instance.HardCoinsCount == coins[0], 5f);
+				Press(panel, "Cheats/ButtonSpend1000Coins");
+				game.RunUntil(() => Inventory.Instance.HardCoinsCount == coins[1], 5f);
+			}
+			Press(panel, "Cheats/ButtonMap");
+			game.RunToScene("MapMeadow");
+		}
+	}
+
+	[Fact]
 	public void DebugPanelServerButtonsSetCoinsRedeemTheWalletSpinSendAHeartAndResetThePlayer_ThroughTheGameServerStandIn()
 	{
 		using (GameRun game = OnMap())
