@@ -40,7 +40,6 @@ public class AdsManager : SingletonMonoBehaviour<AdsManager, SingletonPolicyDont
 	private Ralriro.Ads m_ads;
 
 	private ServiceAds.RewardResultHandler m_emptyRewardResultHandler = (string p, Ralriro.Ads.RewardResult r, string i) => { };
-	private ServiceAds.StateChangedHandler m_emptyStateChangedHandler = (string p, Ralriro.Ads.State s) => { };
 
 	void Start() 
 	{	
