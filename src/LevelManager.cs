@@ -624,12 +624,6 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
             // first drop. Levels without a limit never count down, because Update also checks
             // TimeLimit > 0.
             m_isTimerActive = TimeLimit >= 0 && (TurnIndex > 0 || MoveIndex > 0);
-            // MoveIndex becomes 1 in DropItem before this state is re-entered, so a life is spent
-            // on the first drop of the level only. A completed level gives it back in the
-            // LevelComplete enter handler.
-            if (TurnIndex == 0 && MoveIndex == 1) {
-                SingletonMonoBehaviour<Inventory, SingletonPolicyDontDestroy>.Instance.SpendLives(1);
-            }
 
             if (UseBoosterOnPlayerMove) {
                 UseBooster(GetLevelBoosterId());
@@ -640,7 +634,15 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
         };
         s8.onExit += state => { m_isTimerActive = false; };
         var s9 = new FSM.State() { name = "DropItem", fsm = m_fsm, 
-            onEnter = state => { m_moveIndex++; }
+            onEnter = state => {
+                m_moveIndex++;
+                // A life is spent on the first drop of the level only, not when PlayerMove is
+                // entered again after a booster or a continue. A completed level gives it back in
+                // the LevelComplete enter handler.
+                if (TurnIndex == 0 && MoveIndex == 1) {
+                    SingletonMonoBehaviour<Inventory, SingletonPolicyDontDestroy>.Instance.SpendLives(1);
+                }
+            }
         };
         var s10 = new FSM.State() { name = "GhostDropItem", fsm = m_fsm,
             onEnter = state => { m_ghostHatchery.DropItems(); },

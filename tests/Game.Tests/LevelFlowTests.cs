@@ -112,6 +112,7 @@ public class LevelFlowTests
 		using (GameRun game = InLevel(5))
 		{
 			var popup = Popup<PopupOutOfTurns>();
+			int lives = Inventory.Instance.LivesCount;
 			Drop(game, 0);
 			game.RunUntil(popup.IsOpened, 30f);
 			Assert.Equal(PopupOutOfTurns.Mode.OutOfTime, Scene.Get(popup, "m_mode"));
@@ -121,6 +122,7 @@ public class LevelFlowTests
 			Assert.Contains("[server] POST /currency/buy/Time -> 200", game.Output);
 			float time = LevelManager.Instance.TimeLeft;
 			Assert.InRange(time, GameConfig.Instance.ExtraTime - 1f, GameConfig.Instance.ExtraTime);
+			Assert.Equal(lives - 1, Inventory.Instance.LivesCount);
 			game.Run(1f);
 			Assert.True(LevelManager.Instance.TimeLeft < time - 0.9f);
 		}
@@ -377,12 +379,14 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void PrismaticJoinsTheQueueAndMidasTouchTurnsThePickedColumnToScoreEachFromStock_ThroughTheServerStandIn()
+	public void PrismaticJoinsTheQueueAndMidasTouchTurnsThePickedColumnToScoreEachFromStockAfterTheFirstDropWithoutASecondLife_ThroughTheServerStandIn()
 	{
 		using (GameRun game = InLevel(0, 3))
 		{
 			Buy(game, "Prismatic");
 			Buy(game, "MidasTouch");
+			int lives = Inventory.Instance.LivesCount;
+			Drop(game, 4);
 			TapBooster(game, PuzzleData.BoosterId.Prismatic);
 			Assert.Equal(0, Inventory.Instance.GetCountOfPrismatics());
 			Assert.True(LevelManager.Instance.TurnQueue.Items[0].GetComponent<PrismaticItem>() != null);
@@ -399,6 +403,7 @@ public class LevelFlowTests
 			Assert.Equal(score + items * LevelManager.Instance.GetGroupScore(2), LevelManager.Instance.Score);
 			Assert.Equal(0, grid.GetTopOpenRow(2));
 			Assert.Equal(others, grid.GetTopOpenRow(0));
+			Assert.Equal(lives - 1, Inventory.Instance.LivesCount);
 		}
 	}
 
