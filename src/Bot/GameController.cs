@@ -132,6 +132,10 @@ namespace Bot
 				{
 					fallCount++;
 				}
+				else
+				{
+					break;
+				}
 			}
 			return fallCount;
 		}
