@@ -146,8 +146,8 @@ public class BotPlayer : MonoBehaviour
 		int droppedCount = 0;
 		for (int i = 0; i < LevelManager.Instance.TurnQueue.QueueLength; i++)
 		{
-			int color = turn[i * 2];
-			int symbol = turn[i * 2 + 1];
+			int color = LevelManager.Instance.ItemColorEnabled ? turn[i * 2] : (-1);
+			int symbol = LevelManager.Instance.ItemSymbolEnabled ? turn[i * 2 + 1] : (-1);
 			int bestScore = 0;
 			int bestColor = -1;
 			int bestSymbol = -1;
@@ -164,8 +164,8 @@ public class BotPlayer : MonoBehaviour
 					// cell never holds it twice.
 					ctrl.DropItem(testItem, j);
 					int score = ctrl.CountGridScore();
-					// Strict > means a column is kept only if it scores above 0.
-					if (score > bestScore)
+					// The first open column is always kept; after that strict > keeps the leftmost of equal scores.
+					if (bestColumn < 0 || score > bestScore)
 					{
 						bestScore = score;
 						bestColor = color;
