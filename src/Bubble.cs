@@ -16,6 +16,7 @@ public class Bubble : MonoBehaviour
 	private float m_sideMovementAmount = 0.2f;
 	private float m_sideMovementDuration = 1.0f;
 	private float m_scale = 1.0f;
+	private int m_sideTweenId = -1;
 	
 	void Awake()
 	{
@@ -36,7 +37,7 @@ public class Bubble : MonoBehaviour
 		LeanTween.moveY(gameObject, m_resetLevel.position.y, m_duration).setEase(LeanTweenType.linear).setOnComplete(ResetBubble);
 		
 		// The sway is relative to the position after the random offset.
-		LeanTween.moveX(gameObject, transform.position.x + m_sideMovementAmount, m_sideMovementDuration).setLoopPingPong().setEase(LeanTweenType.easeInOutQuad);
+		m_sideTweenId = LeanTween.moveX(gameObject, transform.position.x + m_sideMovementAmount, m_sideMovementDuration).setLoopPingPong().setEase(LeanTweenType.easeInOutQuad).id;
 	}
 	
 	void Update()
@@ -60,8 +61,9 @@ public class Bubble : MonoBehaviour
 		m_scale = Random.Range(1.5f, 3.2f);
 		transform.localScale = new Vector3(m_scale, m_scale, m_scale);
 		
+		LeanTween.cancel(gameObject, m_sideTweenId);
 		transform.position = m_originalPosition;
-		LeanTween.moveX(gameObject, transform.position.x + m_sideMovementAmount, m_sideMovementDuration).setLoopPingPong().setEase(LeanTweenType.easeInOutQuad);
+		m_sideTweenId = LeanTween.moveX(gameObject, transform.position.x + m_sideMovementAmount, m_sideMovementDuration).setLoopPingPong().setEase(LeanTweenType.easeInOutQuad).id;
 		// Later rises use quad easing, unlike the linear first rise.
 		LeanTween.moveY(gameObject, m_resetLevel.position.y, m_duration).setEase(LeanTweenType.easeInOutQuad).setOnComplete(ResetBubble);
 	}

@@ -40,6 +40,14 @@ public static class LeanTween
 		s_tweens.RemoveAll(d => d.m_done);
 	}
 
+	/// <summary>Drops the one tween with this id on the object.</summary>
+	public static void cancel(GameObject gameObject, int id)
+	{
+		foreach (LTDescr d in s_tweens)
+			if ((object)d.m_target == gameObject && d.id == id) d.m_done = true;
+		s_tweens.RemoveAll(d => d.m_done);
+	}
+
 	public static LTDescr alpha(GameObject gameObject, float to, float time) { return To(gameObject, LTDescr.Kind.Alpha, new Vector3(to, 0f, 0f), time); }
 	public static LTDescr move(GameObject gameObject, Vector3 to, float time) { return To(gameObject, LTDescr.Kind.Move, to, time); }
 	public static LTDescr moveX(GameObject gameObject, float to, float time) { return To(gameObject, LTDescr.Kind.MoveX, new Vector3(to, 0f, 0f), time); }
