@@ -60,6 +60,7 @@ public class ChainItemNew : MonoBehaviour {
                 gameObject.transform.parent = m_parent;
                 gameObject.transform.localPosition = m_localPosInParent;
                 gameObject.transform.localEulerAngles = m_localRotInParent;
+                m_linkBroken = false;
             
                 m_parent.GetComponent<ChainIngameFollower>().SetItem(gameObject);
                 transform.parent.GetComponent<ChainIngameFollower>().ShowLink();
