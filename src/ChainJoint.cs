@@ -37,8 +37,8 @@ public class ChainJoint : MonoBehaviour {
 	}
 	
 	public void Init() {
-		// A non-null array marks the chain as built, so calling Init again does nothing.
-		if (m_segments != null) {
+		// A non-empty array marks the chain as built, so calling Init again does nothing.
+		if (m_segments != null && m_segments.Length > 0) {
 			// Initialized.
 			return;
 		}
