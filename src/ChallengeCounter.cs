@@ -93,7 +93,10 @@ public class ChallengeCounter : MonoBehaviour
             // Deactivates only after the hide clip has finished playing.
             LeanTween.delayedCall(gameObject, delay, () =>
             {
-                gameObject.SetActive(false);
+                if (!IsShown)
+                {
+                    gameObject.SetActive(false);
+                }
             });
         }
     }
