@@ -79,6 +79,12 @@ public class CoinsCounter : MonoBehaviour
             }
             else
             {
+                if (LeanTween.isTweening(gameObject))
+                {
+                    LeanTween.cancel(gameObject);
+                    Fabric.EventManager.Instance.PostEvent("Stop/UI/Moneycounter", Fabric.EventAction.StopSound);
+                    m_coinAnimator.SetTrigger("StopFever");
+                }
                 m_text.text = Inventory.Instance.HardCoinsCount.ToString();
             }
             

@@ -48,6 +48,11 @@ public static class LeanTween
 		s_tweens.RemoveAll(d => d.m_done);
 	}
 
+	public static bool isTweening(GameObject gameObject)
+	{
+		return s_tweens.Exists(d => !d.m_done && (object)d.m_target == gameObject);
+	}
+
 	public static LTDescr alpha(GameObject gameObject, float to, float time) { return To(gameObject, LTDescr.Kind.Alpha, new Vector3(to, 0f, 0f), time); }
 	public static LTDescr move(GameObject gameObject, Vector3 to, float time) { return To(gameObject, LTDescr.Kind.Move, to, time); }
 	public static LTDescr moveX(GameObject gameObject, float to, float time) { return To(gameObject, LTDescr.Kind.MoveX, new Vector3(to, 0f, 0f), time); }
