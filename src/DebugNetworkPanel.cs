@@ -27,6 +27,15 @@ public class DebugNetworkPanel : MonoBehaviour
         EventManager.Connect<SocialNetworkDisconnected>(OnSocialNetworkDisconnected);
     }
 
+    void OnDestroy()
+    {
+        EventManager.Disconnect<SocialNetworkConnected>(OnSocialNetworkConnected);
+        EventManager.Disconnect<SocialFriendsRefreshed>(OnSocialFriendsRefreshed);
+        EventManager.Disconnect<LeaderboardFetched>(OnLeaderboardFetched);
+
+        EventManager.Disconnect<SocialNetworkDisconnected>(OnSocialNetworkDisconnected);
+    }
+
     public void ConnectToNetwork()
     {
         SingletonMonoBehaviour<SocialFriends, SingletonPolicyDontDestroy>.Instance.Connect();
