@@ -389,18 +389,19 @@ public class DebugPanel : MonoBehaviour
             // and would never finish at zero, so time is forced back to normal after each open.
             Time.timeScale = 1.0f;
             yield return new WaitForSeconds(delay);
-            // The bound is <= Locales.Length, so each popup is captured Length + 1 times and the
-            // last shot repeats the first locale after NextLocale wraps. With 3 locales, 4 files
+            // The bound is < Locales.Length, so each popup is captured once per locale and
+            // NextLocale wraps back to the first locale afterward. With 3 locales, 3 files
             // are written per popup.
-            for (int locale = 0; locale <= Localizer.Instance.Locales.Length; ++locale)
+            for (int locale = 0; locale < Localizer.Instance.Locales.Length; ++locale)
             {
                 // Files are named by popup index then locale, e.g. "7en.png", so shots of one
                 // popup sort together. The counter only advances after all locales are captured.
                 Application.CaptureScreenshot(targetFolder + "/" + counter + Localizer.Instance.CurrentLocale + ".png");
+                // CaptureScreenshot writes at the end of the frame, so the locale only changes
+                // after that frame is done, and a frame passes so the new locale renders.
+                yield return null;
                 Localizer.Instance.NextLocale();
-                // CaptureScreenshot writes at the end of the frame, so waiting here lets the
-                // current locale render and be saved before the next capture.
-                yield return new WaitForEndOfFrame();
+                yield return null;
             }
 
             ++counter;
