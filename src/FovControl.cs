@@ -9,7 +9,7 @@ public class FovControl : MonoBehaviour {
 	}
 	void SetFov(){
 		Camera cam = GetComponent<Camera>();
-		float aspect=cam.pixelWidth/cam.pixelHeight;
+		float aspect=(float)cam.pixelWidth/cam.pixelHeight;
 		
 		// Keeps the horizontal extent of m_refFov, taken at aspect 1. For example, a 90 degree
 		// reference at aspect 2 gives atan(1/2)*2, about 53.1 degrees.
