@@ -53,9 +53,9 @@ public class GridCell : MonoBehaviour {
 			var cache = GetCache();
 			for(int i = 0, cacheCount = cache.Count; i < cacheCount; i++){
 				T item = cache[i].GetComponent<T>();
-				// Cast to object so Unity's overloaded null check is skipped, which makes this
-				// lookup cheaper.
-				if((object)item != null){
+				// Unity's overloaded null check is used so a missing component's placeholder is
+				// not returned.
+				if(item != null){
 					return item;
 				}
 			}
