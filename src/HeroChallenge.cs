@@ -62,9 +62,11 @@ public class HeroChallenge : MonoBehaviour
     public void HandleScoreUpdated()
     {
         int score = LevelManager.Instance.Score;
-        // Completion fires only on the update that crosses the limit, comparing against the
-        // previous score.
-        bool isCompleted = score >= LevelManager.Instance.StarLimitHero && m_lastScore < LevelManager.Instance.StarLimitHero;
+        var brag = SingletonMonoBehaviour<GameManager>.Instance.CurrentBrag;
+        var target = brag == null ? LevelManager.Instance.StarLimitHero : brag.opponentScore + 1;
+        // A brag is won only by beating the friend's score. Completion fires only on the update
+        // that crosses the target, comparing against the previous score.
+        bool isCompleted = score >= target && m_lastScore < target;
 
         if (isCompleted && !IsCompleted) {
             m_counter.SetComplete();
