@@ -88,6 +88,10 @@ public class ItemDecorator : MonoBehaviour
 
                     item.DecorationTransformColor = holder.transform;
                 }
+                else if(decorations.m_colorObject != null)
+                {
+                    Destroy(decorations.m_colorObject);
+                }
 
                 if(item.HasSymbol && item.HasSymbolLinks() && decorations.m_symbolObject != null)
                 {
@@ -96,6 +100,10 @@ public class ItemDecorator : MonoBehaviour
                     holder.transform.position = item.transform.position;
 
                     item.DecorationTransformSymbol = holder.transform;
+                }
+                else if(decorations.m_symbolObject != null)
+                {
+                    Destroy(decorations.m_symbolObject);
                 }
             }
         }
