@@ -18,6 +18,7 @@ public class LMBackgroundDimOverlay : MonoBehaviour
 	{
 		// Cancels pending fades first so none restores alpha after the reset.
 		LeanTween.cancel(gameObject);
+		isHiding = false;
 		SpriteRenderer sprite = GetComponent<SpriteRenderer>();
 		Color col = sprite.color;
 		col.a = 0f;
@@ -39,7 +40,7 @@ public class LMBackgroundDimOverlay : MonoBehaviour
 	{
 		if (!isHiding)
 		{
-			// Blocks stacked fade-outs; cleared only when the fade finishes.
+			// Blocks stacked fade-outs; cleared when the fade finishes or on Reset.
 			isHiding = true;
 			LeanTween.alpha(gameObject, 0.0f, m_tweenTime).setEase(m_tweenType).setOnComplete(()=>
 			{
