@@ -388,8 +388,8 @@ public class LMStateBurnItems : StateBehaviour
 
     private float EaseInQuad(float t, float b, float c, float d)
     {
-        // Quadratic ease-in from b, reaching b+c at t=d. Here c is the target position, not a
-        // distance, so the end point is start plus target.
+        // Quadratic ease-in from b, reaching b+c at t=d. Here c is the distance from start to
+        // target, so the end point is the target.
         t /= d;
         return c * t * t + b;
     }
@@ -426,8 +426,8 @@ public class LMStateBurnItems : StateBehaviour
 		{
 			elapsed += Time.fixedDeltaTime;
 
-			float curx = EaseInQuad(elapsed, startx, targetx, m_tweenTime);
-			float cury = EaseInQuad(elapsed, starty, targety, m_tweenTime);
+			float curx = EaseInQuad(elapsed, startx, targetx - startx, m_tweenTime);
+			float cury = EaseInQuad(elapsed, starty, targety - starty, m_tweenTime);
 
 			rb.MovePosition(new Vector3(curx,cury,rbp.z));
 
