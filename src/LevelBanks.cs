@@ -78,6 +78,7 @@ public class LevelBanks : MonoBehaviour, IDictionarySerializable
                         bank.transform.parent = transform;
                         bank.SetData(new Dictionary<string, object>() { { "Col", col } });
                     }
+                    SetupPosition();
                 }
             }
         }
