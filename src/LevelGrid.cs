@@ -375,6 +375,11 @@ public class LevelGrid : MonoBehaviour, IDictionarySerializable
 	{
 		int index = cell.Row * m_width + cell.Column;
 		int linkIndex = IndexInDirection(index, dir);
+		if(linkIndex < 0)
+			return null;
+		int linkColumn = cell.Column + (int)LinkDirectionToVector(dir).x;
+		if(linkColumn < 0 || linkColumn >= m_width)
+			return null;
 		return (linkIndex >= 0 && linkIndex < m_cells.Length) ? m_cells[linkIndex] : null;
 	}
 
