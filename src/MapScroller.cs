@@ -293,9 +293,9 @@ public class MapScroller : SingletonMonoBehaviour<MapScroller, SingletonPolicyBa
             // instead of stopping hard.
             m_kineticSpeed = Mathf.SmoothStep(m_kineticSpeed, 0f, Time.deltaTime * 15);
             m_lastPoint = Mathf.SmoothStep(m_lastPoint, max, Time.deltaTime * 15);
-            if(m_lastPoint > (path.Length - 1))
+            if(m_lastPoint > (path.Length - 2))
             {
-                m_lastPoint = path.Length - 1; 
+                m_lastPoint = path.Length - 2; 
                 m_kineticSpeed = 0;
             }
         }
