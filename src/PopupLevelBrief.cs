@@ -98,6 +98,7 @@ public class PopupLevelBrief : PopupBase
         {
             m_challengeIcon.gameObject.SetActive(false);
             m_challengeIconForFlyOff.gameObject.SetActive(false);
+            PopupUtils.SetChallengeIcon(m_challengeIconForFlyOff, m_levelNumber);
             m_challengeText.enabled = false;
             m_bragText.enabled = true;
             m_avatarSprite.gameObject.SetActive(true);
