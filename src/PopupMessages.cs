@@ -548,7 +548,7 @@ public class PopupMessages : PopupBase
 		// process request hearts logic
 		if ( !isPlayerStatusUpdated || ( SingletonMonoBehaviour<MailboxManager, SingletonPolicyDontDestroy>.Instance.Inbox.Count == 0 ) )
 		{
-			if ( m_mode == MessagesMode.RequestHearts )
+			if ( m_mode != MessagesMode.Inbox )
 			{
 				m_messagesFSM.ProcessEvent( Events.MessagesSwitchToAskForHearts );
 			}
@@ -580,7 +580,7 @@ public class PopupMessages : PopupBase
 		}
 
 		// process normal logic - SendHearts / Inbox
-		if ( m_mode == MessagesMode.RequestHearts )
+		if ( m_mode != MessagesMode.Inbox )
 		{
 			m_messagesFSM.ProcessEvent( Events.MessagesSwitchToAskForHearts );
 		}
