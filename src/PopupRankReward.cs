@@ -410,6 +410,9 @@ public class PopupRankReward : PopupBase
 	/// </summary>
 	public override void OnBackButtonPress()
 	{
-		ClaimReward();
+		if (m_buttonClaim.GetComponent<Button>().interactable)
+		{
+			ClaimReward();
+		}
 	}
 }
