@@ -51,6 +51,10 @@ public class SelectedColumn : MonoBehaviour
 	{
 		if(m_cells.Count != m_grid.Height)
 		{
+			foreach(GameObject oldCell in m_cells)
+			{
+				Destroy(oldCell);
+			}
 			m_cells.Clear();
 			for(int i = 0; i < m_grid.Height; i++)
 			{
