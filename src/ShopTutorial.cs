@@ -79,7 +79,8 @@ public class ShopTutorial : TutorialView
                                                   , onInitializeProgress);
         if (result != Ralriro.Payment.ErrorStatus.Success)
         {
-            // deal with error
+            m_pageStatus = "Error initializing payments: " + result;
+            m_shopUIReady = true;
         }
     }
 
@@ -172,7 +173,8 @@ public class ShopTutorial : TutorialView
                                                       , onInitializeProgress);
             if (result != Ralriro.Payment.ErrorStatus.Success)
             {
-                // deal with error
+                m_pageStatus = "Error initializing payments.";
+                m_initialized = false;
             }
         }
     }
