@@ -57,10 +57,10 @@ public class SimpleItem : LinkableItem
         var link = GetState("Link");
         var burn = GetState("Burn");
         var moveUp = GetState(StateNameMoveUp);
-        // Set again here even though GetState already assigns fsm, which has no effect when moveUp
-        // is null only if it is never null here. The later null checks on moveUp show it is
+        // Set again here even though GetState already assigns fsm, and skipped when moveUp is
+        // null. The later null checks on moveUp show it is
         // optional.
-        moveUp.fsm = m_fsm;
+        if (moveUp != null) moveUp.fsm = m_fsm;
 
         var hitTheRoof = new FSM.State { name = "HitTheRoof", fsm = m_fsm, onEnter = HitTheRoofEnter };
 
