@@ -145,7 +145,7 @@ public class SmartMoveMark : MonoBehaviour
 	/// </summary>
 	public static void GenerateDiamondAnimations(int count, GameObject sparkPrefab, Vector3 startPosition, DiamondType diamondType)
 	{
-		List<DiamondPlace> places = GenerateDiamondPlaces();
+		List<DiamondPlace> places = new List<DiamondPlace>(GenerateDiamondPlaces());
 
 		LevelGrid grid = LevelManager.Instance.Grid;
 
@@ -189,7 +189,7 @@ public class SmartMoveMark : MonoBehaviour
 		}
 
 		if (placesCount > 0) {
-			// Uses the shared list; another call before this fires would refill it.
+			// Uses a private copy of the places, so another call before this fires does not change it.
 			LeanTween.delayedCall(motionTime, () => { CreateDiamonds(places, placesCount, diamondType); });
 		}
 	}
