@@ -160,9 +160,13 @@ public class SpotlightManager : MonoBehaviour
 		
 		m_blinkLights = true;
 
-        // This cancels only tweens on this object, not those already running on the support or
-        // cone.
+        // This cancels tweens on this object and those already running on the support, light,
+        // cone and extra light.
         LeanTween.cancel(gameObject);
+        LeanTween.cancel(m_spotlightSupport);
+        LeanTween.cancel(m_spotlightLight);
+        LeanTween.cancel(m_spotlightLightcone);
+        LeanTween.cancel(m_spotlightExtraLightPivot);
 
         if (m_iAmLeftLight)
         {
