@@ -481,6 +481,9 @@ public class StarTrackManager : SingletonMonoBehaviour<StarTrackManager, Singlet
 		
 		EventManager.Disconnect<RanksLeaderboardFetched>(OnRanksLeaderboardFetched);
 		EventManager.Disconnect(Events.StarTrackRankRewardPopupClosed, OnRankRewardPopupClosed);
+		EventManager.Disconnect(Events.StarTrackFirstRankTutorialClosed, OnFirstRankTutorialClosed);
+		EventManager.Disconnect<SocialNetworkDisconnected>(OnSocialNetworkDisconnected);
+		EventManager.Disconnect(Events.StarTrackUpdateStarCounter, OnUpdateStarCounter);
 	}
 	
 	/// <summary>
@@ -507,12 +510,16 @@ public class StarTrackManager : SingletonMonoBehaviour<StarTrackManager, Singlet
 		//Destroy all previous elements
 		for (int i = 0; i < m_allStarTrackElements.Count; ++i)
 		{
-			// The extra rank item created for the top slot is not in this list, so it is not
-			// destroyed here.
+			// The extra rank item created for the top slot is not in this list; it is destroyed
+			// after this loop.
 			if (m_allStarTrackElements[i].UIItem != null)
 			{
 				Destroy(m_allStarTrackElements[i].UIItem.gameObject);
 			}
+		}
+		if (m_rankOnTop != null && m_rankOnTop.UIItem != null)
+		{
+			Destroy(m_rankOnTop.UIItem.gameObject);
 		}
 		// m_elemComingSoon is reused across rebuilds; its UIItem was destroyed above and is
 		// replaced when it is selected again.
