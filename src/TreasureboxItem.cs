@@ -462,8 +462,7 @@ public class TreasureboxItem : BaseItem
     {
         // The burn pass is requested even when the box is already collected.
         LevelManager.Instance.IsBurnItemsRequested = true;
-        // An already collected box gets no completion event here, so the FSM stays in the
-        // hammer-hit state.
+        // An already collected box completes at once and returns to idle.
         if (m_damageLevel < m_damageLevelsCount - 1)
         {
             m_animator.SetTrigger("Shake");
@@ -484,6 +483,8 @@ public class TreasureboxItem : BaseItem
                 delayStep += 0.1f;
             }
 
+            SingletonMonoBehaviour<GameProgress, SingletonPolicyDontDestroy>.Instance.AddCollectedTreasurebox(m_colorIndex, 1);
+
             float rewardDelay = delayStep + m_lastLockOpenAnim.length;
             LeanTween.delayedCall(gameObject, rewardDelay, () =>
             {
@@ -497,6 +498,10 @@ public class TreasureboxItem : BaseItem
                     ProcessEvent(Events.AnimationComplete);
                 });
             });
+        }
+        else
+        {
+            state.fsm.ProcessEvent(Events.AnimationComplete);
         }
     }
 
