@@ -68,11 +68,15 @@ public class Tutorial : MonoBehaviour {
     private bool m_isInfoAndTouchInputEnabled;
     private int m_inputCellIndex;
     private bool m_touchStarted;
+    private int m_startCellColumn;
+    private int m_startCellRow;
 
     #region MonoBehaviour
 
     private void Awake()
     {
+        m_startCellColumn = m_inputCellColumn;
+        m_startCellRow = m_inputCellRow;
         // Blocks all grid input from the start until a step decides which cell may be tapped.
         LevelManager.Instance.SetAllowedInputCell(-1, -1);
         // The tutorial begins on the player's first move; Open only sets a flag that the Idle
@@ -383,7 +387,7 @@ public class Tutorial : MonoBehaviour {
 				
                 // The release must also land inside the rect, so a drag off the cell does not move
                 // the tutorial on.
-                if (m_allowedInputRect.Contains(mouseWorldPos))
+                if (m_inputCellColumn < 0 || m_inputCellRow < 0 || m_allowedInputRect.Contains(mouseWorldPos))
                 {
                     // Moves the mark to the next listed cell on each valid tap; the step completes
                     // on the tap after the last one.
@@ -437,6 +441,8 @@ public class Tutorial : MonoBehaviour {
 
         m_isStarted = false;
         m_isBoosterDialogOpen = false;
+        m_inputCellColumn = m_startCellColumn;
+        m_inputCellRow = m_startCellRow;
         m_hudLockLayer.SetActive(false);
         m_cellMark.SetActive(false);
 
