@@ -39,7 +39,7 @@ public class VisualThemesMap : MonoBehaviour
 		{
 			if ( levelIndex >= m_gates[i] && levelIndex < m_gates[i + 1] )
 			{
-				returnValue = m_themes[i];
+				returnValue = m_themes[Mathf.Min(i, m_themes.Count - 1)];
 			}
 			else if ( levelIndex >=  m_gates[i + 1] )
 			{
