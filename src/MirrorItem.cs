@@ -168,6 +168,7 @@ public class MirrorItem : BaseItem
 
     private void GoldenHammerHitEnter(FSM.State state)
     {
+        GameProgress.Instance.AddBrokenMirror(m_colorIndex, 1);
         DestroyingEnter(state);
     }
 
