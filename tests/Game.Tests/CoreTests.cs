@@ -61,6 +61,8 @@ public class CoreTests
 				Assert.Equal(dir == LinkDirection.UpRight || dir == LinkDirection.UpLeft || dir == LinkDirection.DownLeft || dir == LinkDirection.DownRight, LevelGrid.IsDiagonalDirection(dir));
 				Assert.Equal(new Vector2(neighbour.Column - cell.Column, neighbour.Row - cell.Row), LevelGrid.LinkDirectionToVector(dir));
 			}
+			// The first column has no cell on its left, not one at the far end of the row below.
+			Assert.Null(grid.CellInDirection(FindCell(grid, 1, 0), LinkDirection.Left));
 		}
 	}
 

@@ -427,9 +427,11 @@ public class LevelFlowTests
 			Assert.Equal(1, Inventory.Instance.GetCountOfGoldenHammers());
 
 			TreasureboxItem box = LevelManager.Instance.Grid.GetComponentInChildren<TreasureboxItem>();
+			int collected = GameProgress.Instance.GetAllCollectedTreasureboxesCount();
 			Tap(LevelCameras.MainCamera, LevelManager.Instance.Grid.GetCellCenter(box.Cell.Column, box.Cell.Row));
 			WaitMove(game);
 			Assert.True(box.IsCollected);
+			Assert.Equal(collected + 1, GameProgress.Instance.GetAllCollectedTreasureboxesCount());
 			Assert.Equal(0, Inventory.Instance.GetCountOfGoldenHammers());
 			Assert.Equal(GameConfig.Instance.InitialHardCoinsCount - GameConfig.Instance.BoosterPrice(PuzzleData.BoosterId.GoldenHammer), Inventory.Instance.HardCoinsCount);
 		}

@@ -282,6 +282,8 @@ public class MapTests
 			var reward = Popup<PopupRankReward>();
 			game.RunUntil(reward.IsOpened, 3f);
 			reward.ClaimReward();
+			// Back while the claim animation runs does not claim a second time.
+			reward.OnBackButtonPress();
 			Assert.Equal(prismatics + 1, Inventory.Instance.GetCountOfPrismatics());
 			Assert.Contains("[analytics] star_track_progressed ", game.Output);
 			game.RunUntil(() => !reward.IsOpened() && Popup<PopupLevelInfo>().IsOpened(), 10f);

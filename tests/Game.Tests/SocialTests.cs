@@ -264,6 +264,22 @@ public class SocialTests
 	}
 
 	[Fact]
+	public void SendHeartsOpenedBeforeConnectingListsTheFriendsOnceConnected_ThroughTheSdkSocialStandIn()
+	{
+		using (GameRun game = OnMap())
+		{
+			PopupMessages messages = Popup<PopupMessages>();
+			messages.UpdateModel(PopupMessages.MessagesMode.SendHearts, "map");
+			messages.Open();
+			game.RunUntil(messages.IsOpened, 2f);
+			// Connecting passes through loading with an empty inbox, which is still no reason to show the empty panel.
+			messages.Connect();
+			game.RunUntil(() => Shown(messages, "m_containerAskForHearts") || Shown(messages, "m_containerEmpty"), 15f);
+			Assert.Equal(Ralriro.StandInAccounts.Friends.Length, messages.GetComponentsInChildren<HeartRequestItem>().Length);
+		}
+	}
+
+	[Fact]
 	public void InboxAcceptsHeartsAndAFriendsBragChallengeAndDeclinesAnother_ThroughTheGameServerStandIn()
 	{
 		using (GameRun game = OnMap())
