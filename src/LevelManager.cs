@@ -581,44 +581,44 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
     /// </summary>
     /// <returns>The F.S.M.</returns>
     FSM.State BuildFSM() {
-        var s0 = m_startState = new FSM.State() { name = "WaitForTransition", fsm = m_fsm };
-        var s1 = new FSM.State() { name = "StartDialog", fsm = m_fsm,
+        var stateWaitForTransition = m_startState = new FSM.State() { name = "WaitForTransition", fsm = m_fsm };
+        var stateStartDialog = new FSM.State() { name = "StartDialog", fsm = m_fsm,
             onEnter = StartDialogEnter,
 			onExit = (state) => {
 				   EventManager.SendSimpleEvent(Events.LevelStart);
 			   }
         };
-        var s2 = new FSM.State() { name = "WaitQueueReady", fsm = m_fsm, 
+        var stateWaitQueueReady = new FSM.State() { name = "WaitQueueReady", fsm = m_fsm, 
             onEnter = StartTurnEnter
         };
-        var s3 = new FSM.State() { name = "GameOver", fsm = m_fsm, 
+        var stateGameOver = new FSM.State() { name = "GameOver", fsm = m_fsm, 
             onEnter = GameOverEnter
         };
-        var s4 = new FSM.State() { name = "ContinueGameOver", fsm = m_fsm, 
+        var stateContinueGameOver = new FSM.State() { name = "ContinueGameOver", fsm = m_fsm, 
             onEnter = state => {
 				EventManager.SendSimpleEvent(Events.LevelContinueGameOver);
                 state.fsm.ProcessEvent(Events.AnimationComplete);
             },
         };
-        var s5 = new FSM.State() { name = "ContinueGameOverWithTime", fsm = m_fsm, 
+        var stateContinueGameOverWithTime = new FSM.State() { name = "ContinueGameOverWithTime", fsm = m_fsm, 
             onEnter = state => {
 				EventManager.SendSimpleEvent(Events.LevelContinueGameOver);
                 state.fsm.ProcessEvent(Events.AnimationComplete);
             },
         };
-		var s6 = GetStateInChildren("LevelComplete");
-        s6.onEnter += state => {
+		var stateLevelComplete = GetStateInChildren("LevelComplete");
+        stateLevelComplete.onEnter += state => {
 			if (m_lastTenSecondsGoing)
 				Fabric.EventManager.Instance.PostEvent("Play/Game/Time/Ending", Fabric.EventAction.StopSound);
             m_backgroundDimOverlay.Hide();
             SingletonMonoBehaviour<Inventory, SingletonPolicyDontDestroy>.Instance.AddLives(1);
 			EventManager.SendSimpleEvent(Events.EnterLevelComplete);
 		};
-        var s7 = new FSM.State() { name = "LevelCompleteDialog", fsm = m_fsm, 
+        var stateLevelCompleteDialog = new FSM.State() { name = "LevelCompleteDialog", fsm = m_fsm, 
             onEnter = state => { OpenDialogLevelComplete(); }
         };
-        var s8 = GetStateInChildren("PlayerMove");
-        s8.onEnter += state => {
+        var statePlayerMove = GetStateInChildren("PlayerMove");
+        statePlayerMove.onEnter += state => {
             m_noTurnsCheckTimer = 0;
             // The clock runs only from the second move entry on, so time does not tick before the
             // first drop. Levels without a limit never count down, because Update also checks
@@ -632,8 +632,8 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
             // player move.
             UseBoosterOnPlayerMove = false;
         };
-        s8.onExit += state => { m_isTimerActive = false; };
-        var s9 = new FSM.State() { name = "DropItem", fsm = m_fsm, 
+        statePlayerMove.onExit += state => { m_isTimerActive = false; };
+        var stateDropItem = new FSM.State() { name = "DropItem", fsm = m_fsm, 
             onEnter = state => {
                 m_moveIndex++;
                 // A life is spent on the first drop of the level only, not when PlayerMove is
@@ -644,54 +644,54 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
                 }
             }
         };
-        var s10 = new FSM.State() { name = "GhostDropItem", fsm = m_fsm,
+        var stateGhostDropItem = new FSM.State() { name = "GhostDropItem", fsm = m_fsm,
             onEnter = state => { m_ghostHatchery.DropItems(); },
         };
-        var s11 = new FSM.State() { name = "LinkItems", fsm = m_fsm, 
+        var stateLinkItems = new FSM.State() { name = "LinkItems", fsm = m_fsm, 
             onEnter = LinkItemsEnter
         };
-        var s12 = GetStateInChildren("BurnItems");
-        s12.onEnter += state => {
+        var stateBurnItems = GetStateInChildren("BurnItems");
+        stateBurnItems.onEnter += state => {
             IsBurnItemsRequested = false;
             m_backgroundDimOverlay.Show();
             m_spotlightSystem.LightsOn();
         };
         var stateBehaviourBurnItems = GetStateObjectInChildren("BurnItems").GetComponent<LMStateBurnItems>();
-        var s13 = new FSM.State() { name = "WaitAfterBurnItems", fsm = m_fsm, 
+        var stateWaitAfterBurnItems = new FSM.State() { name = "WaitAfterBurnItems", fsm = m_fsm, 
             onEnter = state => { EventManager.SendSimpleEvent(Events.LevelAfterBurnItems); }
         };
-        var s14 = new FSM.State() { name = "WaitBeforeBurnItems", fsm = m_fsm, 
+        var stateWaitBeforeBurnItems = new FSM.State() { name = "WaitBeforeBurnItems", fsm = m_fsm, 
             onEnter = state => { EventManager.SendSimpleEvent(Events.LevelBeforeBurnItems); }
         };
-        var s15 = new FSM.State() { name = "FallItems", fsm = m_fsm, 
+        var stateFallItems = new FSM.State() { name = "FallItems", fsm = m_fsm, 
             onEnter = FallItemsEnter
         };
-        var s16 = new FSM.State() { name = "TurnEnd", fsm = m_fsm, 
+        var stateTurnEnd = new FSM.State() { name = "TurnEnd", fsm = m_fsm, 
             onEnter = state => {
                 EventManager.SendSimpleEvent(Events.LevelTurnEnd);
                 m_comboIndex = 0;
                 state.fsm.ProcessEvent(Events.AnimationComplete);
             },
         };
-        var s17 = new FSM.State() { name = "OpenHatchery", fsm = m_fsm,
+        var stateOpenHatchery = new FSM.State() { name = "OpenHatchery", fsm = m_fsm,
             onEnter = OpenHatcheryEnter,
             onUpdate = state => {
                 if (m_hatcheryCover.IsOpened)
                     state.fsm.ProcessEvent(Events.AnimationComplete);
             }
         };
-        var s18 = new FSM.State() { name = "MoveUpItems", fsm = m_fsm, 
+        var stateMoveUpItems = new FSM.State() { name = "MoveUpItems", fsm = m_fsm, 
             onEnter = MoveUpItemsEnter,
             onExit = MoveUpItemsExit
         };
-        var s19 = new FSM.State() { name = "WaitAfterMoveUpItems", fsm = m_fsm, 
+        var stateWaitAfterMoveUpItems = new FSM.State() { name = "WaitAfterMoveUpItems", fsm = m_fsm, 
             onEnter = state => { EventManager.SendSimpleEvent(Events.LevelAfterMoveUpItems); },
             onExit = state => { m_turnQueue.FillQueue(); }
         };
-        var s20 = new FSM.State() { name = "HitTheRoof", fsm = m_fsm, 
+        var stateHitTheRoof = new FSM.State() { name = "HitTheRoof", fsm = m_fsm, 
             onEnter = HitTheRoofEnter
         };
-        var s21 = new FSM.State() { name = "LevelCompleteImmediatly", fsm = m_fsm, 
+        var stateLevelCompleteImmediatly = new FSM.State() { name = "LevelCompleteImmediatly", fsm = m_fsm, 
             onEnter = state => { 
                 m_turnQueue.BurnItemsInQueue();
                 m_spotlightSystem.LightsOff();
@@ -699,34 +699,34 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
                 state.fsm.ProcessEvent(Events.AnimationComplete);
             } 
         };
-        var s22 = new FSM.State() { name = "NoAvailableMoves", fsm = m_fsm,
+        var stateNoAvailableMoves = new FSM.State() { name = "NoAvailableMoves", fsm = m_fsm,
             onEnter = NoAvailableMovesEnter
         };
 
-        var s23 = new FSM.State() { name = "UseBooster", fsm = m_fsm,};
+        var stateUseBooster = new FSM.State() { name = "UseBooster", fsm = m_fsm,};
 
-        s0.AddTransition(new FSM.Transition() { to = s1, 
+        stateWaitForTransition.AddTransition(new FSM.Transition() { to = stateStartDialog, 
             condition = (f, t) => !SingletonMonoBehaviour<PopupManager>.Instance.IsCurtainOverlayActive() 
         });
 
-        s2.AddTransition(new FSM.Transition() { to = s8, 
+        stateWaitQueueReady.AddTransition(new FSM.Transition() { to = statePlayerMove, 
             condition = (f, t) => { return m_turnQueue.IsIdle(); }
         });
 
-        s8.AddTransition(new FSM.Transition() { to = s9, 
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateDropItem, 
             processEvent = eventId => eventId == Events.ItemDropped
         });
         // Mid-turn completion for mirror and treasure levels; the queue is burned before ending.
-        s8.AddTransition(new FSM.Transition() { to = s21, 
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateLevelCompleteImmediatly, 
             condition = (f, t) => CanCompleteLevelImmediatly() && IsAllItemsIdle() && IsLevelCompleted()
         });
-        s8.AddTransition(new FSM.Transition() { to = s6, 
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateLevelComplete, 
             condition = (f, t) => {
                 // Running out of time without special goals still wins if bronze was reached.
                 return TimeLimit > 0 && TimeLeft <= 0 && !HasSpecialGoals() && !(m_score < StarLimitBronze);
             }
         });
-        s8.AddTransition(new FSM.Transition() { to = s3,
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateGameOver,
             condition = (f, t) => {
                 // Time ran out and the level is not won, so this leads to game over.
                 return TimeLimit > 0 && TimeLeft <= 0 && !IsLevelCompleted();
@@ -734,105 +734,105 @@ public class LevelManager : MonoBehaviour, IDictionarySerializable {
         });
         // Set by a bomb, by the no-moves check, or by an unreachable treasure goal; this forces
         // game over.
-        s8.AddTransition(new FSM.Transition() { to = s3,
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateGameOver,
             condition = (f, t) => { return !CanLevelComplete(); }
         });
-        s8.AddTransition(new FSM.Transition() { to = s22, condition = CheckNoAvailableMoves });
-        s8.AddTransition(new FSM.Transition() { to = s23,
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateNoAvailableMoves, condition = CheckNoAvailableMoves });
+        statePlayerMove.AddTransition(new FSM.Transition() { to = stateUseBooster,
             processEvent = eventId => eventId == Events.LevelUseBooster
         });
-        s23.AddTransition(new FSM.Transition() { to = s8,
+        stateUseBooster.AddTransition(new FSM.Transition() { to = statePlayerMove,
             condition = (f, t) => IsWaitListEmpty()
         });
 
 
         // While items remain in the queue, the player keeps dropping. Ghost items drop only after
         // the last queued item has settled.
-        s9.AddTransition(new FSM.Transition() { to = s8, 
+        stateDropItem.AddTransition(new FSM.Transition() { to = statePlayerMove, 
             condition = (f, t) => !m_turnQueue.IsEmpty
         }); // if there are still dropping items, go to the player move.
-        s9.AddTransition(new FSM.Transition() { to = s10, 
+        stateDropItem.AddTransition(new FSM.Transition() { to = stateGhostDropItem, 
             condition = (f, t) => IsAllItemsIdle() && m_turnQueue.IsEmpty
         }); // otherwise, drop the ghost items
-        s10.AddTransition(new FSM.Transition() { to = s11, condition = IsAllItemsIdleCondition });
-        s11.AddTransition(new FSM.Transition() { to = s14, 
+        stateGhostDropItem.AddTransition(new FSM.Transition() { to = stateLinkItems, condition = IsAllItemsIdleCondition });
+        stateLinkItems.AddTransition(new FSM.Transition() { to = stateWaitBeforeBurnItems, 
             condition = (f, t) => { return IsAllItemsIdle() && (HasLinks() || IsBurnItemsRequested); } 
         });
-        s11.AddTransition(new FSM.Transition() { to = s16,
+        stateLinkItems.AddTransition(new FSM.Transition() { to = stateTurnEnd,
             condition = (f, t) => {
                 // The turn ends only once nothing links and the burn simulation has stopped.
                 return IsAllItemsIdle() && !HasLinks() && !stateBehaviourBurnItems.IsSimRunning;
             }
         });
-        s16.AddTransition(new FSM.Transition() { to = s17,
+        stateTurnEnd.AddTransition(new FSM.Transition() { to = stateOpenHatchery,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
-        s14.AddTransition(new FSM.Transition() { to = s12, condition = (f, t) => IsWaitListEmpty() });
-        s12.AddTransition(new FSM.Transition() { to = s13,
+        stateWaitBeforeBurnItems.AddTransition(new FSM.Transition() { to = stateBurnItems, condition = (f, t) => IsWaitListEmpty() });
+        stateBurnItems.AddTransition(new FSM.Transition() { to = stateWaitAfterBurnItems,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
-        s13.AddTransition(new FSM.Transition() { to = s15, condition = (f, t) => IsWaitListEmpty() });
-        s15.AddTransition(new FSM.Transition() { to = s11, condition = (f, t) => IsAllItemsIdle() });
+        stateWaitAfterBurnItems.AddTransition(new FSM.Transition() { to = stateFallItems, condition = (f, t) => IsWaitListEmpty() });
+        stateFallItems.AddTransition(new FSM.Transition() { to = stateLinkItems, condition = (f, t) => IsAllItemsIdle() });
 
         // Open the hatchery and fill the queue with the items after the new ones are dropped:
-        s17.AddTransition(new FSM.Transition() { to = s6, 
+        stateOpenHatchery.AddTransition(new FSM.Transition() { to = stateLevelComplete, 
             processEvent = eventId => eventId == Events.AnimationComplete && TimeLimit <= 0 && IsLevelCompleted()
         });
-        s17.AddTransition(new FSM.Transition() { to = s6, 
+        stateOpenHatchery.AddTransition(new FSM.Transition() { to = stateLevelComplete, 
             processEvent = eventId => eventId == Events.AnimationComplete && TimeLimit > 0 && HasSpecialGoals() && IsLevelCompleted()
         });
-        s17.AddTransition(new FSM.Transition() { to = s6, 
+        stateOpenHatchery.AddTransition(new FSM.Transition() { to = stateLevelComplete, 
             processEvent = eventId => eventId == Events.AnimationComplete && TimeLimit > 0 && TimeLeft <= 0 && IsLevelCompleted()
         });
-        s17.AddTransition(new FSM.Transition() { to = s3, 
+        stateOpenHatchery.AddTransition(new FSM.Transition() { to = stateGameOver, 
             processEvent = eventId => eventId == Events.AnimationComplete && m_turnsLeft <= 0 && !IsLevelCompleted()
         });
-        s17.AddTransition(new FSM.Transition() { to = s18,
+        stateOpenHatchery.AddTransition(new FSM.Transition() { to = stateMoveUpItems,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
         // don't fill queue, if the hatchery is still open!
-        s18.AddTransition(new FSM.Transition() { to = s20, 
+        stateMoveUpItems.AddTransition(new FSM.Transition() { to = stateHitTheRoof, 
             condition = (f, t) => IsAllItemsIdle() && m_hitTheRoofCounter > 0
         });
 
-        s18.AddTransition(new FSM.Transition() { to = s19, condition = IsAllItemsIdleCondition });
-        s19.AddTransition(new FSM.Transition() { to = s2, 
+        stateMoveUpItems.AddTransition(new FSM.Transition() { to = stateWaitAfterMoveUpItems, condition = IsAllItemsIdleCondition });
+        stateWaitAfterMoveUpItems.AddTransition(new FSM.Transition() { to = stateWaitQueueReady, 
             condition = (f, t) => IsWaitListEmpty() && !m_hatcheryCover.IsOpened
         }); // go to the player move and start new turn
-        s20.AddTransition(new FSM.Transition() { to = s3,
+        stateHitTheRoof.AddTransition(new FSM.Transition() { to = stateGameOver,
             processEvent = eventId => eventId == Events.AnimationComplete && m_turnsLeft <= 0 && !IsLevelCompleted()
         });
-        s20.AddTransition(new FSM.Transition() { to = s6,
+        stateHitTheRoof.AddTransition(new FSM.Transition() { to = stateLevelComplete,
             processEvent = eventId => eventId == Events.AnimationComplete && m_turnsLeft <= 0 && IsLevelCompleted()
         });
-        s20.AddTransition(new FSM.Transition() { to = s19,
+        stateHitTheRoof.AddTransition(new FSM.Transition() { to = stateWaitAfterMoveUpItems,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
 
-        s3.AddTransition(new FSM.Transition() { to = s4, 
+        stateGameOver.AddTransition(new FSM.Transition() { to = stateContinueGameOver, 
             processEvent = eventId => eventId == Events.Continue
         });
-        s3.AddTransition(new FSM.Transition() { to = s5, 
+        stateGameOver.AddTransition(new FSM.Transition() { to = stateContinueGameOverWithTime, 
             processEvent = eventId => eventId == Events.ContinueWithTime
         });
         // A turns continue resumes at WaitAfterMoveUpItems, so the queue is refilled. A time
         // continue returns straight to PlayerMove.
-        s4.AddTransition(new FSM.Transition() { to = s19,
+        stateContinueGameOver.AddTransition(new FSM.Transition() { to = stateWaitAfterMoveUpItems,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
-        s5.AddTransition(new FSM.Transition() { to = s8,
+        stateContinueGameOverWithTime.AddTransition(new FSM.Transition() { to = statePlayerMove,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
-        s1.AddTransition(new FSM.Transition() { to = s2, 
+        stateStartDialog.AddTransition(new FSM.Transition() { to = stateWaitQueueReady, 
             processEvent = eventId => eventId == Events.Continue
         });
-        s21.AddTransition(new FSM.Transition() { to = s14, 
+        stateLevelCompleteImmediatly.AddTransition(new FSM.Transition() { to = stateWaitBeforeBurnItems, 
             processEvent = eventId => eventId == Events.AnimationComplete
         });
-        s22.AddTransition(new FSM.Transition() { to = s9,
+        stateNoAvailableMoves.AddTransition(new FSM.Transition() { to = stateDropItem,
             processEvent = eventId => eventId == Events.AnimationComplete
         });
-        s6.AddTransition(new FSM.Transition() { to = s7, 
+        stateLevelComplete.AddTransition(new FSM.Transition() { to = stateLevelCompleteDialog, 
             processEvent = eventId => eventId == Events.AnimationComplete
         });
 
