@@ -584,7 +584,7 @@ public class PopupMessages : PopupBase
 		{
 			m_messagesFSM.ProcessEvent( Events.MessagesSwitchToAskForHearts );
 		}
-		else if ( ( m_mode != MessagesMode.RequestHearts ) && ( SingletonMonoBehaviour<SocialFriends, SingletonPolicyDontDestroy>.Instance.AllFriends.Count > 0 ) )
+		else if ( SingletonMonoBehaviour<SocialFriends, SingletonPolicyDontDestroy>.Instance.AllFriends.Count > 0 )
 		{
 			m_messagesFSM.ProcessEvent( Events.MessagesSwitchToInbox );
 		}
