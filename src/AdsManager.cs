@@ -205,6 +205,7 @@ public class AdsManager : SingletonMonoBehaviour<AdsManager, SingletonPolicyDont
 			var isDone = false;
 			ServiceAds.StateChangedHandler adsStateChanged = (string p, Ads.State s) =>
 			{
+				OnAdsStateChanged(p, s);
 				if (p == placement )
 				{
 					if( s == Ads.State.Completed || s == Ads.State.Failed )

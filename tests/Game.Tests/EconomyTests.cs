@@ -319,6 +319,14 @@ public class EconomyTests
 			ServiceAds.StandInMakeReady(AdsManager.PlacementVideoHeart, Ads.RewardResult.RewardConfirmed);
 			game.Run(0.5f);
 			Assert.True(AdsManager.Instance.IsVideoRewardReady(AdsManager.PlacementVideoHeart));
+
+			// A video that gets ready while an interstitial plays is offered too.
+			ServiceAds.StandInMakeReady(AdsManager.PlacementInterstitial);
+			game.Run(0.5f);
+			AdsManager.Instance.ShowInterstitial(null);
+			ServiceAds.StandInMakeReady(AdsManager.PlacementVideoSpin, Ads.RewardResult.RewardConfirmed);
+			game.Run(0.5f);
+			Assert.True(AdsManager.Instance.IsVideoRewardReady(AdsManager.PlacementVideoSpin));
 		}
 	}
 
